@@ -1,0 +1,33 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace DocumentFaults
+{
+    /// <summary>
+    /// Error reply that also returns the hash of the affected document.
+    /// </summary>
+    [DataContract()]
+    public class DocumentHashFault : Faults.ErrorResponse
+    {
+        [DataMember(Name = "documenthash")]
+        protected string DocumentHash { get; set; }
+        public byte[] GetDocumentHashBytes() => ByteUtilities.ByteConverter.HexToBytes(DocumentHash);
+        public void SetDocumentHashBytes(byte[] o) => DocumentHash = ByteUtilities.ByteConverter.BytesToHex(o);
+
+        public DocumentHashFault()
+        {
+        }
+
+        public DocumentHashFault(X6PU6wSQy0fvsZB8Iqw.ErrorCategory o, Exception p) : base(o, p)
+        {
+        }
+
+        /// <summary>
+        /// Built this way, the fault has only the hash; Category and Message keep their defaults.
+        /// </summary>
+        public DocumentHashFault(byte[] o)
+        {
+            SetDocumentHashBytes(o);
+        }
+    }
+}

@@ -1,0 +1,28 @@
+#region
+
+using System.Text;
+using AppInfo;
+using BaseContracts;
+using EmptyContracts;
+using SkYVsIUt77T2KadKEZ;
+using VersionContracts;
+
+#endregion
+
+namespace EmptyHandlers
+{
+    internal class EmptyResponseHandler : RequestHandler
+    {
+        protected override EmptyRecord Parse(byte[] o, Encoding p)
+        {
+            // This handler reads no request body, so any payload is ignored.
+            return null;
+        }
+
+        protected override RootRecord Process(EmptyRecord o)
+        {
+            // Reports only the application version.
+            return new VersionRecord {Version = AppDetails.GetVersion()};
+        }
+    }
+}

@@ -1,0 +1,27 @@
+#region
+
+using EmptyHandlers;
+using ProviderBases;
+using SkYVsIUt77T2KadKEZ;
+
+#endregion
+
+namespace LocalProviders
+{
+    public class EmptyFactory : NamedFactoryBase
+    {
+        public EmptyFactory()
+        {
+            // Neither secure nor cacheable, since it only reports the version.
+            SetIsSecure(false);
+            SetIsCacheable(false);
+            SetIsEnabled(true);
+        }
+
+        public override RequestHandler CreateHandler()
+        {
+            // A new handler is created per call.
+            return new EmptyResponseHandler();
+        }
+    }
+}

@@ -1,0 +1,28 @@
+#region
+
+using QueryStrings;
+using SkYVsIUt77T2KadKEZ;
+using lD7P7iegOP4dvpsnre;
+
+#endregion
+
+namespace QueryRoutes
+{
+    // ReSharper disable once InconsistentNaming
+    internal class QueryFactory : QueryFactoryBase
+    {
+        public QueryFactory()
+        {
+            SetIsSecure(false);
+            SetIsCacheable(false);
+            // Disabled, with every flag off; the route stays defined but marked not enabled.
+            SetIsEnabled(false);
+        }
+
+        public override RequestHandler CreateHandler()
+        {
+            // The handler gets this factory so it can read the loaded parameters.
+            return new QueryHandler(this);
+        }
+    }
+}

@@ -1,0 +1,27 @@
+#region
+
+using ProviderBases;
+using RQ2MWfA3DPTCfJt0iy;
+using SkYVsIUt77T2KadKEZ;
+
+#endregion
+
+namespace ReadOnlyProviders
+{
+    internal class LegacyFactory : NamedFactoryBase
+    {
+        public LegacyFactory()
+        {
+            // Not secure, but responses may be cached.
+            SetIsSecure(false);
+            SetIsCacheable(true);
+            SetIsEnabled(true);
+        }
+
+        public override RequestHandler CreateHandler()
+        {
+            // A new handler is created per call.
+            return new LegacyHandler();
+        }
+    }
+}

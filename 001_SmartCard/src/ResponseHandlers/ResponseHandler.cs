@@ -1,0 +1,54 @@
+#region
+
+using System;
+using System.Text;
+using log4net;
+using BaseContracts;
+using Documents;
+using EmptyContracts;
+using JsonSerialization;
+using ByteUtilities;
+using SessionContracts;
+using SessionFaults;
+using SkYVsIUt77T2KadKEZ;
+using X6PU6wSQy0fvsZB8Iqw;
+using x1mUWQc7BiYsvTnrna;
+
+#endregion
+
+namespace ResponseHandlers
+{
+    internal class ResponseHandler : RequestHandler
+    {
+        private static readonly ILog Log = LogManager.GetLogger(typeof(ResponseHandler));
+
+        protected override EmptyRecord Parse(byte[] o, Encoding p)
+        {
+            return JsonSerializer.FromJsonWithEncoding<DocumentInfo>(p.GetString(o), p);
+        }
+
+        protected override RootRecord Process(EmptyRecord o)
+        {
+            try
+            {
+                // Sessions older than three hours are purged on every call, before the new one is
+                // added, so the store never keeps more than about three hours of documents.
+                SessionStore.RemoveOlderThan(DateTime.Now.Subtract(TimeSpan.FromHours(3)));
+                DocumentInfo m = (DocumentInfo) o;
+                SecureDocument document = new SecureDocument();
+                document.CreateAesKey();
+                // Document is hex text; each pair of hex digits becomes one byte, so "0A1B" yields
+                // two bytes. The key must exist before this call.
+                document.StoreEncrypted(ByteConverter.HexToBytes(m.Document), m.Identifier);
+                return new SessionRecord(SessionStore.Add(document));
+            }
+            catch (Exception ex)
+            {
+                Log.Error(StringTable.StringTable.GetString(4658), ex);
+                // Any failure becomes a fault record instead of propagating, so the caller always
+                // gets a response.
+                return new SessionFault(ErrorCategory.InternalError, ex);
+            }
+        }
+    }
+}

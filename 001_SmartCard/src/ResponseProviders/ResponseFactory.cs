@@ -1,0 +1,27 @@
+#region
+
+using ProviderBases;
+using ResponseHandlers;
+using SkYVsIUt77T2KadKEZ;
+
+#endregion
+
+namespace ResponseProviders
+{
+    public class ResponseFactory : NamedFactoryBase
+    {
+        public ResponseFactory()
+        {
+            // Not secure, but responses may be cached.
+            SetIsSecure(false);
+            SetIsCacheable(true);
+            SetIsEnabled(true);
+        }
+
+        public override RequestHandler CreateHandler()
+        {
+            // Stores encrypted documents in the session store.
+            return new ResponseHandler();
+        }
+    }
+}

@@ -1,0 +1,27 @@
+#region
+
+using ProviderBases;
+using PpIbb4wVhZEi5QEV22;
+using SkYVsIUt77T2KadKEZ;
+
+#endregion
+
+namespace SecureProviders
+{
+    internal class SimpleFactory : NamedFactoryBase
+    {
+        public SimpleFactory()
+        {
+            // Not secure, but responses may be cached.
+            SetIsSecure(false);
+            SetIsCacheable(true);
+            SetIsEnabled(true);
+        }
+
+        public override RequestHandler CreateHandler()
+        {
+            // A new handler is created per call; no handler state is shared.
+            return new FileCleaner();
+        }
+    }
+}

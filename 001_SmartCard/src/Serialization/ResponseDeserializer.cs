@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Text;
+using ApduCommands;
+using ApduResponses;
+using BaseContracts;
+using EmptyContracts;
+using Factories;
+using JsonSerialization;
+using log4net;
+using SessionRequests;
+using SessionResponses;
+using SmartCardErrors;
+using Strings = StringTable.StringTable;
+
+namespace Serialization
+{
+    public class ResponseDeserializer : RequestHandler
+    {
+        private static readonly ILog Log = LogManager.GetLogger(typeof(Serialization.ResponseDeserializer));
+        private readonly PrimaryFactory factory;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ResponseDeserializer(PrimaryFactory primaryFactory)
+        {
+            factory = primaryFactory;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override EmptyRecord Deserialize(byte[] data, Encoding encoding)
+        {
+            return JsonSerializer.FromJsonWithEncoding<SessionRequest>(encoding.GetString(data), encoding);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override RootRecord Serialize(EmptyRecord record)
+        {
+            var request = (SessionRequest)record;
+            var response = new SessionResponse();
+            var successfulRecipients = request.Commands;
+            string serviceName = factory.GetRoute();
+            string session = request.Session;
+            int? serviceVersion = request.Timeout;
+            if (successfulRecipients == null || successfulRecipients.Count == 0)
+            {
+                return response;
+            }
+            try 
+            {
+                EncodeCommands(successfulRecipients);               
+                ICollection<ApduResponse> messageRoutedProduced =  
+                    RequestHandler.Connection.Transmit(
+                            successfulRecipients, 
+                            serviceName, 
+                            session, 
+                            serviceVersion);
+                response.ErrorCode = ErrorCategory.HttpCode0;
+                response.ErrorDetail = 0;
+                response.ApduResponses = messageRoutedProduced; 
+            }
+            catch (SmartCardException bx)
+            {
+                Log.Error(Strings.Get(3436), bx);
+                response.ErrorCode = StatusMapping.StatusCodeMapper.ToHttpStatus(bx.Kind());                                
+                response.ErrorDetail = bx.NativeErrorCode();
+                response.ApduResponses = null;
+            }
+
+            return response;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void EncodeCommands(ICollection<ApduCommand> commands)
+        {
+            IValueWriter writer = new ValueWriter();
+            foreach (var command in commands)
+            {
+                command.SetBytes(writer.Write(command.GetBytes()));
+            }
+        }
+    }
+}

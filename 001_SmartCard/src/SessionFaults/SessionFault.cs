@@ -1,0 +1,37 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace SessionFaults
+{
+    [DataContract()]
+    public class SessionFault : Faults.ErrorResponse
+    {
+        /// <summary>
+        /// Adds the session reference and document hash to a standard error reply.
+        /// </summary>
+        [DataMember(Name = "sessionref")]
+        public string SessionRef { get; set; }
+        [DataMember(Name = "documenthash")]
+        protected string DocumentHash { get; set; }
+        public byte[] GetDocumentHashBytes() => ByteUtilities.ByteConverter.HexToBytes(DocumentHash);
+        public void SetDocumentHashBytes(byte[] o) => DocumentHash = ByteUtilities.ByteConverter.BytesToHex(o);
+
+        public SessionFault()
+        {
+        }
+
+        public SessionFault(X6PU6wSQy0fvsZB8Iqw.ErrorCategory o, Exception p) : base(o, p)
+        {
+        }
+
+        /// <summary>
+        /// This path leaves Category, Message and Detail at their defaults, so the reply carries no
+        /// error information.
+        /// </summary>
+        public SessionFault(string o, byte[] p)
+        {
+            SessionRef = o;
+            SetDocumentHashBytes(p);
+        }
+    }
+}

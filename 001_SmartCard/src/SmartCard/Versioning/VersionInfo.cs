@@ -1,0 +1,16 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
+using IAiLPgiY759575VjrAB;
+
+namespace Smartcard.Versioning
+{
+    /// <summary>
+    /// Reply carrying a version string under the serialized name "version".
+    /// </summary>
+    [DataContract]
+    public class VersionInfo : IRequestPayload
+    {
+        [DataMember(Name = "version")]
+        public string Version { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+    }
+}

@@ -1,0 +1,27 @@
+#region
+
+using ProviderBases;
+using SkYVsIUt77T2KadKEZ;
+using oOI9DbKp3r7fN9maYx;
+
+#endregion
+
+namespace StandardProviders
+{
+    internal class ClientFactory : NamedFactoryBase
+    {
+        public ClientFactory()
+        {
+            // Not secure, but responses may be cached.
+            SetIsSecure(false);
+            SetIsCacheable(true);
+            SetIsEnabled(true);
+        }
+
+        public override RequestHandler CreateHandler()
+        {
+            // A new handler is created per call.
+            return new ClientHandler();
+        }
+    }
+}

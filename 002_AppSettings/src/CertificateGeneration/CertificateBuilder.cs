@@ -1,0 +1,245 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Security.AccessControl;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Principal;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
+
+namespace CertificateGeneration
+{
+	public class CertificateBuilder
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static byte[] ToFixedLengthBytes(BigInteger value, int length)
+		{
+			// Bouncy Castle yields a minimal unsigned big-endian array, so leading zero bytes are
+			// dropped and must be restored by left-padding.
+			byte[] array = value.ToByteArrayUnsigned();
+			if (array.Length == length)
+			{
+				return array;
+			}
+			if (array.Length > length)
+			{
+				throw new ArgumentException(StringLookup.ResourceStrings.GetString2(3722), StringLookup.ResourceStrings.GetString2(3774));
+			}
+			byte[] array2 = new byte[length];
+			// Right-aligns the value: a 255-byte D for a 256-byte modulus is copied to offset 1,
+			// leaving byte 0 as zero.
+			Array.Copy(array, 0, array2, length - array.Length, array.Length);
+			return array2;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public X509Certificate2 CreateCertificate(CertificateSpec.CertificateRequest request)
+		{
+			return BuildCertificate(request, false);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public X509Certificate2 BuildCertificate(CertificateSpec.CertificateRequest request, bool skipStores)
+		{
+			AsymmetricCipherKeyPair asymmetricCipherKeyPair = GenerateKeyPair(request.KeySize);
+			// The key is persisted in the machine key store before the certificate exists, so it
+			// stays even when skipStores returns early without adding anything.
+			RSACryptoServiceProvider rSACryptoServiceProvider = CreatePersistedKey((RsaPrivateCrtKeyParameters)asymmetricCipherKeyPair.Private);
+			X509Certificate2 x509Certificate = GenerateCertificate(request, asymmetricCipherKeyPair);
+			if (request.FriendlyName != null)
+			{
+				x509Certificate.FriendlyName = request.FriendlyName;
+			}
+			if (skipStores)
+			{
+				return x509Certificate;
+			}
+			// The store copy in My needs the private key so the endpoint can serve HTTPS with it;
+			// the key is attached only for this add.
+			x509Certificate.PrivateKey = rSACryptoServiceProvider;
+			AddToStore(StoreName.My, x509Certificate);
+			// Detached before adding to Root so the trusted-root copy carries only the public
+			// certificate.
+			x509Certificate.PrivateKey = null;
+			AddToStore(StoreName.Root, x509Certificate);
+			return x509Certificate;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal int RemoveCertificatesBySubject(StoreLocation storeLocation, StoreName storeName, string subject)
+		{
+			X509Store x509Store = new X509Store(storeName, storeLocation);
+			// OpenExistingOnly makes a missing store throw instead of being created; callers get
+			// the exception.
+			x509Store.Open(OpenFlags.ReadWrite | OpenFlags.MaxAllowed | OpenFlags.OpenExistingOnly);
+			X509Certificate2Collection certificates = x509Store.Certificates;
+			X509Certificate2Collection x509Certificate2Collection = new X509Certificate2Collection();
+			X509Certificate2Enumerator enumerator = certificates.GetEnumerator();
+			while (enumerator.MoveNext())
+			{
+				X509Certificate2 current2 = enumerator.Current;
+				// Subjects are compared as parsed names, so differences in spacing or attribute
+				// formatting still match; a subject that fails to parse counts as no match.
+				if (SubjectsMatch(subject, current2.Subject))
+				{
+					x509Certificate2Collection.Add(current2);
+				}
+			}
+			// Matches are gathered first and removed in a second pass so the store is not changed
+			// while its own collection is being enumerated.
+			enumerator = x509Certificate2Collection.GetEnumerator();
+			while (enumerator.MoveNext())
+			{
+				X509Certificate2 current3 = enumerator.Current;
+				if (current3.HasPrivateKey)
+				{
+					// The cast assumes a CSP-backed RSA key, which is what CreatePersistedKey
+					// produces; another key type would throw here.
+					RSACryptoServiceProvider rSACryptoServiceProvider = (RSACryptoServiceProvider)current3.PrivateKey;
+					// Turning off persistence before Clear deletes the key container, so no
+					// orphaned machine key is left after the certificate is removed.
+					rSACryptoServiceProvider.PersistKeyInCsp = false;
+					rSACryptoServiceProvider.Clear();
+				}
+				x509Store.Remove(current3);
+			}
+			x509Store.Close();
+			// Returns how many certificates matched and were removed; zero when nothing matched.
+			return x509Certificate2Collection.Count;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static RSAParameters ToRsaParameters(RsaPrivateCrtKeyParameters key)
+		{
+			RSAParameters result = default(RSAParameters);
+			result.Modulus = ((RsaKeyParameters)key).Modulus.ToByteArrayUnsigned();
+			result.Exponent = key.PublicExponent.ToByteArrayUnsigned();
+			result.P = key.P.ToByteArrayUnsigned();
+			result.Q = key.Q.ToByteArrayUnsigned();
+			// RSAParameters import requires D to match the modulus length and DP, DQ and InverseQ
+			// to match the length of P or Q; a value with leading zero bytes would otherwise be
+			// too short and the import fails.
+			result.D = ToFixedLengthBytes(((RsaKeyParameters)key).Exponent, result.Modulus.Length);
+			result.DP = ToFixedLengthBytes(key.DP, result.P.Length);
+			result.DQ = ToFixedLengthBytes(key.DQ, result.Q.Length);
+			result.InverseQ = ToFixedLengthBytes(key.QInv, result.Q.Length);
+			return result;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private bool SubjectsMatch(string expected, string actual)
+		{
+			try
+			{
+				X509Name x509Name = new X509Name(expected);
+				X509Name x509Name2 = new X509Name(actual);
+				return x509Name.Equivalent(x509Name2);
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private BigInteger CreateSerialNumber(int length)
+		{
+			byte[] array = new byte[length];
+			new SecureRandom().NextBytes(array);
+			// Clearing the top bit keeps the signed BigInteger positive, as a certificate serial
+			// number must be; 16 bytes give at most 127 random bits.
+			array[0] &= 127;
+			return new BigInteger(array);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private AsymmetricCipherKeyPair GenerateKeyPair(int keySize)
+		{
+			RsaKeyPairGenerator rsaKeyPairGenerator = new RsaKeyPairGenerator();
+			rsaKeyPairGenerator.Init(new KeyGenerationParameters(new SecureRandom(), keySize));
+			return rsaKeyPairGenerator.GenerateKeyPair();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private X509Certificate2 GenerateCertificate(CertificateSpec.CertificateRequest request, AsymmetricCipherKeyPair keyPair)
+		{
+			X509V3CertificateGenerator x509V3CertificateGenerator = new X509V3CertificateGenerator();
+			x509V3CertificateGenerator.SetIssuerDN(new X509Name(request.Issuer.Name));
+			x509V3CertificateGenerator.SetSubjectDN(new X509Name(request.Subject.Name));
+			x509V3CertificateGenerator.SetPublicKey(keyPair.Public);
+			x509V3CertificateGenerator.SetSerialNumber(CreateSerialNumber(16));
+			x509V3CertificateGenerator.SetSignatureAlgorithm(StringLookup.ResourceStrings.GetString2(3786));
+			x509V3CertificateGenerator.SetNotBefore(request.NotBefore);
+			x509V3CertificateGenerator.SetNotAfter(request.NotAfter);
+			KeyPurposeID[] extendedKeyUsage = new KeyPurposeID[2]
+			{
+				KeyPurposeID.IdKPClientAuth,
+				KeyPurposeID.IdKPServerAuth
+			};
+			if (request.SubjectAlternativeNames.Count > 0)
+			{
+				// The extension is added only when there are names; an empty GeneralNames sequence
+				// would not be valid.
+				GeneralNames instance = GeneralNames.GetInstance(new DerSequence(request.SubjectAlternativeNames.ToArray()));
+				x509V3CertificateGenerator.AddExtension(X509Extensions.SubjectAlternativeName, critical: false, instance);
+			}
+			x509V3CertificateGenerator.AddExtension(X509Extensions.ExtendedKeyUsage, critical: false, new ExtendedKeyUsage(extendedKeyUsage));
+			// 160 sets the digitalSignature and keyEncipherment bits, which TLS server use of an
+			// RSA key requires.
+			x509V3CertificateGenerator.AddExtension(X509Extensions.KeyUsage, critical: true, new KeyUsage(160));
+			// Marked as a non-CA end-entity certificate even though it is also placed in the Root
+			// store.
+			x509V3CertificateGenerator.AddExtension(X509Extensions.BasicConstraints, critical: true, new BasicConstraints(cA: false));
+			return new X509Certificate2(x509V3CertificateGenerator.Generate(keyPair.Private).GetEncoded());
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void AddToStore(StoreName storeName, X509Certificate2 certificate)
+		{
+			X509Store x509Store = new X509Store(storeName, StoreLocation.LocalMachine);
+			x509Store.Open(OpenFlags.ReadWrite | OpenFlags.MaxAllowed | OpenFlags.OpenExistingOnly);
+			x509Store.Add(certificate);
+			x509Store.Close();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private RSACryptoServiceProvider CreatePersistedKey(RsaPrivateCrtKeyParameters key)
+		{
+			CspParameters cspParameters = new CspParameters(1, StringLookup.ResourceStrings.GetString2(3816))
+			{
+				Flags = CspProviderFlags.UseMachineKeyStore,
+				KeyContainerName = Guid.NewGuid().ToString(),
+				KeyNumber = 1,
+				CryptoKeySecurity = new CryptoKeySecurity()
+			};
+			RSACryptoServiceProvider rSACryptoServiceProvider = new RSACryptoServiceProvider(cspParameters);
+			RSAParameters parameters = ToRsaParameters(key);
+			// Must be set before ImportParameters so the imported key is written to the named
+			// container instead of a temporary one.
+			rSACryptoServiceProvider.PersistKeyInCsp = true;
+			rSACryptoServiceProvider.ImportParameters(parameters);
+			// Reopens the same container with UseExistingKey so the returned provider refers to
+			// the stored key, not a new one.
+			CspParameters parameters2 = new CspParameters(rSACryptoServiceProvider.CspKeyContainerInfo.ProviderType, rSACryptoServiceProvider.CspKeyContainerInfo.ProviderName, rSACryptoServiceProvider.CspKeyContainerInfo.KeyContainerName)
+			{
+				Flags = (CspProviderFlags.UseMachineKeyStore | CspProviderFlags.UseExistingKey),
+				CryptoKeySecurity = rSACryptoServiceProvider.CspKeyContainerInfo.CryptoKeySecurity
+			};
+			// Grants built-in Users read access to the machine key, letting a service running
+			// under a non-admin account use it for TLS.
+			parameters2.CryptoKeySecurity.AddAccessRule(new CryptoKeyAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), CryptoKeyRights.GenericRead, AccessControlType.Allow));
+			return new RSACryptoServiceProvider(parameters2)
+			{
+				PersistKeyInCsp = true
+			};
+		}
+	}
+}

@@ -1,0 +1,151 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System;
+
+namespace Verification
+{
+    /// <summary>
+    /// Checks a file either by its folder or by its signature, caching what has already passed.
+    /// </summary>
+    public class AssemblyVerifier
+    {
+        public enum VerifyMode
+        {
+            None,
+            Directory,
+            Signature
+        }
+
+        private static readonly string s_baseDirectory;
+
+        private static readonly List<string> s_trustedThumbprints;
+
+        private static readonly List<string> s_verifiedHashes;
+
+        private readonly string m_path;
+
+        private readonly string m_signer;
+
+        private readonly VerifyMode m_mode;
+
+        internal AssemblyVerifier(string path, VerifyMode mode, string signer)
+        {
+            m_mode = mode;
+            // The path is lower-cased so the folder check below compares case-insensitively.
+            m_path = path.ToLower();
+            m_signer = signer;
+        }
+
+        internal void Verify()
+        {
+            VerifyCore(onlineRevocation: false);
+        }
+
+        internal void VerifyCore(bool onlineRevocation)
+        {
+            switch (m_mode)
+            {
+                default:
+                    return;
+                case VerifyMode.None:
+                    return;
+                case VerifyMode.Directory:
+                    // Passes only if the file sits directly in the executable's folder, not in a
+                    // subfolder.
+                    if (!s_baseDirectory.ToLower().Equals(Path.GetDirectoryName(m_path)))
+                    {
+                        throw new JnoAMj93o1pjA7sgjB.lQrZMMdQfDggHK6YZy(StringLookup.ResourceStrings.GetString2(468) + m_path + StringLookup.ResourceStrings.GetString2(542));
+                    }
+
+                    return;
+                case VerifyMode.Signature:
+                    // Files whose SHA-256 already passed are skipped, so the certificate and
+                    // signature check runs once per content, even under a new path.
+                    string hash = ComputeFileHash();
+                    if (s_verifiedHashes.Contains(hash))
+                    {
+                        return;
+                    }
+
+                    VerifySignature(onlineRevocation);
+                    // The hash is cached only after VerifySignature returns without throwing.
+                    s_verifiedHashes.Add(hash);
+                    return;
+            }
+        }
+
+        private string ComputeFileHash()
+        {
+            using (FileStream stream = File.OpenRead(m_path))
+            {
+                return bGFNNeBUK6ppYt3gqg6.AANIx1BCgTAGoqOM4sn.dL7TQKP2Vm(new SHA256Managed().ComputeHash(stream));
+            }
+        }
+
+        private void VerifyCertificate(bool onlineRevocation)
+        {
+            X509Certificate certificate;
+            try
+            {
+                certificate = X509Certificate.CreateFromSignedFile(m_path);
+            }
+            catch (Exception ex)
+            {
+                throw new JnoAMj93o1pjA7sgjB.lQrZMMdQfDggHK6YZy(StringLookup.ResourceStrings.GetString2(548) + m_path, ex);
+            }
+
+            X509Certificate2 certificate2 = new X509Certificate2(certificate);
+            // A thumbprint that already passed skips the subject and chain checks.
+            if (s_trustedThumbprints.Contains(certificate2.Thumbprint))
+            {
+                return;
+            }
+
+            // The subject only has to contain the signer text as a substring.
+            if (!certificate2.Subject.Contains(m_signer))
+            {
+                throw new JnoAMj93o1pjA7sgjB.lQrZMMdQfDggHK6YZy(StringLookup.ResourceStrings.GetString2(622) + certificate2.Subject + StringLookup.ResourceStrings.GetString2(542));
+            }
+
+            X509Chain chain = new X509Chain
+            {
+                ChainPolicy =
+                {
+                    RevocationMode = (onlineRevocation ? X509RevocationMode.Online : X509RevocationMode.Offline),
+                    RevocationFlag = X509RevocationFlag.EndCertificateOnly,
+                    VerificationFlags = X509VerificationFlags.NoFlag
+                }
+            };
+            if (!chain.Build(certificate2))
+            {
+                // Only the first chain status is reported, even if there are several.
+                throw new JnoAMj93o1pjA7sgjB.lQrZMMdQfDggHK6YZy(StringLookup.ResourceStrings.GetString2(702) + chain.ChainStatus[0].StatusInformation);
+            }
+
+            s_trustedThumbprints.Add(certificate2.Thumbprint);
+        }
+
+        private void VerifySignature(bool onlineRevocation)
+        {
+            VerifyCertificate(onlineRevocation);
+            // The signature check must return 0; any other value is reported in the error.
+            uint result = CHA8bBRhYWKMZtQLY3.DrrR11n0Qh4eJm9AEG.yd1B53ajGN(m_path);
+            if (result != 0)
+            {
+                throw new JnoAMj93o1pjA7sgjB.lQrZMMdQfDggHK6YZy(string.Format(StringLookup.ResourceStrings.GetString2(808), m_path, result));
+            }
+        }
+
+        static AssemblyVerifier()
+        {
+            // The folder of the running executable, used as the only allowed folder in Directory
+            // mode.
+            s_baseDirectory = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+            s_trustedThumbprints = new List<string>();
+            s_verifiedHashes = new List<string>();
+        }
+    }
+}
