@@ -16,33 +16,30 @@ namespace AppSettings
         private static readonly ILog Logger = LogManager.GetLogger(typeof(AppConfig));
 
         private static readonly string allowedThumbprints = GetStringFromConfig("AllowedThumbprints");
-        private static readonly string verifyMode = GetStringFromConfig("VerifyMode", "PublicKey");
+        private static readonly string verifyMode = GetStringFromConfig("VerifyMode", "Signature");
         /// <summary>
         /// Thumbprints are split on ';' without trimming, so spaces become part of an entry. When
         /// the key is missing, the list is empty and no thumbprint is trusted.
         /// </summary>
         private static readonly List<string> trustedThumbprints = allowedThumbprints?.Split(';').ToList() ?? new List<string>();
         private static readonly string applicationName = GetStringFromConfig("LocalWebProxyUrlGroupId", "74f62aa9-5e78-4888-8c25-16ba8251e6eb");
-        private static readonly string certificateSubject = GetStringFromConfig("LocalWebProxyUrl", "https://127.0.0.1:22001/proxy10/");
+        private static readonly string certificateSubject = GetStringFromConfig("CertificateSubject");
         /// <summary>
         /// int.Parse throws inside the static initializer on a non-numeric value, so the first use
         /// of AppConfig fails with TypeInitializationException.
         /// </summary>
         private static readonly int portStart = int.Parse(GetStringFromConfig("LocalWebProxyStartFromPort", "22001"));
         /// <summary>
-        /// The config key names do not match the getters that read them. For example, GetServerPath
-        /// returns the AuthenticationServiceAccessCertificate value.
+        /// The listener prefix is serverScheme://serverHost:serverPort/serverPath/.
         /// </summary>
-        private static readonly string serverPath = GetStringFromConfig("AuthenticationServiceAccessCertificate", "BPClientWebAccess.pfx");
-        private static readonly string serverHost = GetStringFromConfig("SecurityOfficerPin", ResourceStrings.GetString2(2820));
-        /// <summary>
-        /// Used by ApiServer as the listener port.
-        /// </summary>
-        private static readonly int retryCount = int.Parse(GetStringFromConfig("MaxNumberOfRestartPortAttempts", "100"));
+        private static readonly string serverPath = GetStringFromConfig("LocalWebProxyPath", "proxy10");
+        private static readonly string serverHost = GetStringFromConfig("LocalWebProxyHost", "127.0.0.1");
+        private static readonly string serverScheme = GetStringFromConfig("LocalWebProxyScheme", ResourceStrings.GetString2(2820));
+        private static readonly int serverPort = int.Parse(GetStringFromConfig("LocalWebProxyPort", "22000"));
         /// <summary>
         /// Used by ApiServer as a port-range length.
         /// </summary>
-        private static readonly int portRangeLength = int.Parse(GetStringFromConfig("NumberOfMillisBetweenRestartPortAttempts", "100"));
+        private static readonly int portRangeLength = int.Parse(GetStringFromConfig("LocalWebProxyPortRange", "100"));
 
         public static string GetApplicationName()
         {
@@ -84,9 +81,14 @@ namespace AppSettings
             }
         }
 
-        public static int GetRetryCount()
+        public static string GetServerScheme()
         {
-            return retryCount;
+            return serverScheme;
+        }
+
+        public static int GetServerPort()
+        {
+            return serverPort;
         }
 
         public static int GetPortRangeLength()

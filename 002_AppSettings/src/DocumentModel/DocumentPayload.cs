@@ -8,7 +8,7 @@ namespace DocumentModel
     /// names.
     /// </summary>
     [DataContract]
-    public class DocumentPayload : PayloadBase
+    public class DocumentPayload : EmptyContracts.EmptyRecord
     {
         #region Parameters
 

@@ -3,13 +3,12 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Configuration;
 using System.Security.Cryptography.X509Certificates;
 using AppSettings;
-using Quasatro.SCProxy.Setup.CustomAction;
 using CertificateLookup;
 using DqCba8BSIbCAcBM4C35;
 using HttpServiceConfig;
-using HWR03ik9S4wX0Vn8EF;
 using StringLookup;
 
 namespace HttpApiRegistration
@@ -20,8 +19,8 @@ namespace HttpApiRegistration
 	/// </summary>
 	public class HttpApiBinding : IHttpApiBinding
 	{
-		private static readonly string urlGroupId = AppConfig.GetApplicationName();
-		private static readonly string urlPrefix = AppConfig.GetServerHost() + ResourceStrings.GetString2(2536) + urlGroupId;
+		private static readonly string urlGroupId = AppConfig.GetServerHost();
+		private static readonly string urlPrefix = AppConfig.GetServerScheme() + ResourceStrings.GetString2(2536) + urlGroupId;
 
 		private readonly int startFromPort;
 		private readonly string rootPath;

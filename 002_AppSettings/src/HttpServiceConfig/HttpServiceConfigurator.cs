@@ -5,14 +5,13 @@ using System.Net.Sockets;
 using System.Net.Security;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
-using Quasatro.SCProxy.Setup.CustomAction;
 
 namespace HttpServiceConfig
 {
   [System.Security.Permissions.PermissionSet(System.Security.Permissions.SecurityAction.Demand, Name = "FullTrust")]
   public static class HttpServiceConfigurator {
 
-    public static void ConfigureUrlAcl(string url, string account, Quasatro.SCProxy.Setup.CustomAction.HttpServerApiConfigurationAction action) {
+    public static void ConfigureUrlAcl(string url, string account, HttpServerApiConfigurationAction action) {
       // Initialize HTTP Api Version 1.0
       uint result = NativeMethods.HttpInitialize(NativeMethods.ApiVersion1, (uint)NativeMethods.HTTP_INITIALIZE_FLAG.HTTP_INITIALIZE_CONFIG, IntPtr.Zero);
 
@@ -438,7 +437,7 @@ namespace UrlZoneSecurity
 
       try {
         uint zone = 0;
-        int hr = manager.G9yyz7Ycq0(url, ref zone, 0);
+        int hr = manager.MapUrlToZone(url, ref zone, 0);
 
         if (hr != 0) {
             throw new System.Runtime.InteropServices.COMException(StringLookup.ResourceStrings.GetString2(4698) + hr.ToString(StringLookup.ResourceStrings.GetString2(4778)), hr);
@@ -469,7 +468,7 @@ namespace UrlZoneSecurity
         // Every mapping is written with bit 0x100 set, which GetZone strips again; keep the two
         // masks in step.
         uint zoneValue = ((uint)zone) | 0x00000100;
-        int hr = manager.bbImvHc79I(zoneValue, url, flags);
+        int hr = manager.SetZoneMapping(zoneValue, url, flags);
 
         if (hr != 0) {
             throw new System.Runtime.InteropServices.COMException(StringLookup.ResourceStrings.GetString2(4698) + hr.ToString(StringLookup.ResourceStrings.GetString2(4778)), hr);

@@ -5,7 +5,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using HttpServiceConfig;
 using CertificateGeneration;
-using Quasatro.SCProxy.Setup.CustomAction;
 using Microsoft.Deployment.WindowsInstaller;
 
 namespace InstallActions

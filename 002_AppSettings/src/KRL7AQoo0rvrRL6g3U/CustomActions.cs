@@ -11,7 +11,7 @@ using System.Windows.Forms;
 using Microsoft.Deployment.WindowsInstaller;
 using Microsoft.Win32;
 using Org.BouncyCastle.Asn1.X509;
-using Quasatro.SCProxy.Setup.CustomAction;
+using HttpServiceConfig;
 using File = System.IO.File;
 
 namespace KRL7AQoo0rvrRL6g3U
@@ -103,21 +103,20 @@ namespace KRL7AQoo0rvrRL6g3U
 				// one. For example, "C:\Certs" gives "C:\Certs\localhost.cert".
 				var fileName = session.CustomActionData["CERTIFICATEDIRECTORY"] + CertificateFileName;
 
-				var certificateStore = new CertificateStore();
+				var certificateStore = new CertificateGeneration.CertificateBuilder();
 
-				var certificateRequest = new CertificateRequestBuilder();
-				certificateRequest.SetCreateSelfSigned(false);
-				certificateRequest.SetSubject(new X500DistinguishedName(LocalhostSubjectName));
-				certificateRequest.SetIssuedBy(new X500DistinguishedName(LocalhostSubjectName));
-				certificateRequest.SetKeyLength(2048);
+				var certificateRequest = new CertificateSpec.CertificateRequest();
+				certificateRequest.Subject = new X500DistinguishedName(LocalhostSubjectName);
+				certificateRequest.Issuer = new X500DistinguishedName(LocalhostSubjectName);
+				certificateRequest.KeySize = 2048;
 				// The start is set a day back so a client whose clock lags still accepts the
 				// certificate. It stays valid for ten years.
-				certificateRequest.SetStartTime(DateTime.Now.AddDays(-1));
-				certificateRequest.SetEndTime(DateTime.Now.AddYears(10));
-				certificateRequest.SetFriendlyName(ExportableCertificateSubjectName);
-				certificateRequest.SetSubjectAlternativeNames(SubjectAlternativeNames);
+				certificateRequest.NotBefore = DateTime.Now.AddDays(-1);
+				certificateRequest.NotAfter = DateTime.Now.AddYears(10);
+				certificateRequest.FriendlyName = ExportableCertificateSubjectName;
+				certificateRequest.AddSubjectAlternativeNames(SubjectAlternativeNames);
 
-				var cert = certificateStore.Create(certificateRequest);
+				var cert = certificateStore.CreateCertificate(certificateRequest);
 
 				var fileStream = new FileStream(fileName, FileMode.Create);
 				// Only the raw certificate bytes go to the file. The private key is not written.
@@ -125,9 +124,9 @@ namespace KRL7AQoo0rvrRL6g3U
 				fileStream.Write(rawCertData, 0, rawCertData.Length);
 				fileStream.Close();
 
-				HttpApiConfigurator.RegisterSSLCertificate(ServiceIpAddress, ProxyPort, cert.GetCertHash(), StoreName.My,
+				HttpServiceConfigurator.ConfigureSslCert(ServiceIpAddress, ProxyPort, cert.GetCertHash(), StoreName.My,
 																		HttpServerApiConfigurationAction.AddOrUpdate);
-				HttpApiConfigurator.RegisterUrlAcl(ServiceIpAddressAndPortSubsciptionString, ServiceGuidSubscriptionString, HttpServerApiConfigurationAction.AddOrUpdate);
+				HttpServiceConfigurator.ConfigureUrlAcl(ServiceIpAddressAndPortSubsciptionString, ServiceGuidSubscriptionString, HttpServerApiConfigurationAction.AddOrUpdate);
 
 				session.Log("Localhost certificate created and saved to: " + fileName);
 			}
@@ -180,11 +179,11 @@ namespace KRL7AQoo0rvrRL6g3U
 				// Removal runs in this order: URL reservation, then SSL binding, then every
 				// certificate with this subject in My and Root. Only the count removed from My is
 				// logged.
-				HttpApiConfigurator.RegisterUrlAcl(ServiceIpAddressAndPortSubsciptionString, ServiceGuidSubscriptionString, HttpServerApiConfigurationAction.Delete);
-				HttpApiConfigurator.DeleteSSLCertificate(ServiceIpAddress, ProxyPort);
-				var spc = new CertificateStore();
-				var certsRemoved = spc.DeleteCertificates(StoreLocation.LocalMachine, StoreName.My, LocalhostSubjectName);
-				spc.DeleteCertificates(StoreLocation.LocalMachine, StoreName.Root, LocalhostSubjectName);
+				HttpServiceConfigurator.ConfigureUrlAcl(ServiceIpAddressAndPortSubsciptionString, ServiceGuidSubscriptionString, HttpServerApiConfigurationAction.Delete);
+				HttpServiceConfigurator.DeleteSslCert(ServiceIpAddress, ProxyPort);
+				var spc = new CertificateGeneration.CertificateBuilder();
+				var certsRemoved = spc.RemoveCertificatesBySubject(StoreLocation.LocalMachine, StoreName.My, LocalhostSubjectName);
+				spc.RemoveCertificatesBySubject(StoreLocation.LocalMachine, StoreName.Root, LocalhostSubjectName);
 				session.Log("Removed {0} certificates from Personal store", certsRemoved);
 			}
 			catch (Exception ex)
@@ -255,7 +254,7 @@ namespace KRL7AQoo0rvrRL6g3U
 		private static Collection<string> GetInstallerPaths()
 {
     var installerPaths = new Collection<string>();
-    var programFilesKey = Registry.LocalMachine.OpenSubKey(ProgramFilesRegistrySubKey);
+    var programFilesKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(ProgramFilesRegistrySubKey);
 
     foreach (var subKeyName in programFilesKey.GetSubKeyNames())
     {

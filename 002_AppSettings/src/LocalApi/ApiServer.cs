@@ -5,22 +5,15 @@ using System.IO;
 using System.Net;
 using System.Text;
 using AppSettings;
-using bdmU206YUbjQeLQWbN;
-using Quasatro.SCProxy.Contracts.Constants;
-using cVaHpT38QjXVyqvWK8;
 using DqCba8BSIbCAcBM4C35;
-using G6WlcyNtvM5UVlGBdj;
+using ApiContracts;
 using HttpApiRegistration;
-using JUUi3RVu178kbdsqMaR;
-using KP2VmTVGZGhPcMTuQxG;
+using JsonSerialization;
 using log4net;
 using Registry;
 using StringLookup;
 using TrackedProcesses;
-using V7hQW5VVnIFGXNEHuZc;
 using Verification;
-using vZ9dx0VUSJ6IymVyMEd;
-using yCLYyUB4St0Za5F9DHa;
 
 namespace LocalApi
 {
@@ -38,9 +31,7 @@ namespace LocalApi
 
 		public ApiServer()
 		{
-			// Arguments are passed as (range length, start), but HttpApiBinding's constructor
-			// takes (startFromPort, portRange), so each value lands in the other's slot.
-			_httpApiBinding = new HttpApiBinding(AppConfig.GetPortRangeLength(), AppConfig.GetPortStart());
+			_httpApiBinding = new HttpApiBinding(AppConfig.GetPortStart(), AppConfig.GetPortRangeLength());
 			_processStore = new ProcessStore(_httpApiBinding);
 		}
 
@@ -56,9 +47,7 @@ namespace LocalApi
 			HttpListenerResponse response = null;
 			HttpListener listener = new HttpListener();
 
-			// The port in this prefix comes from GetRetryCount, so the listener binds to whatever
-			// number that setting holds.
-			string prefix = $"{AppConfig.GetServerHost()}://{AppConfig.GetApplicationName()}:{AppConfig.GetRetryCount()}/{AppConfig.GetServerPath()}/";
+			string prefix = $"{AppConfig.GetServerScheme()}://{AppConfig.GetServerHost()}:{AppConfig.GetServerPort()}/{AppConfig.GetServerPath()}/";
 			listener.Prefixes.Add(prefix);
 			try
 			{
@@ -114,8 +103,8 @@ namespace LocalApi
 
 								TokenResponse result = new TokenResponse
 								{
-									CommonName = clientSmartCardSession.Tag(),
-									Certificate = clientSmartCardSession.Id()
+									CommonName = clientSmartCardSession.Tag,
+									Certificate = clientSmartCardSession.Id
 								};
 
 								response.StatusCode = (int)HttpStatusCode.OK;
@@ -129,14 +118,14 @@ namespace LocalApi
 								AssemblyVerifier verifier = new AssemblyVerifier(process.MainModule.FileName, AppConfig.GetVerifyMode(), AppConfig.GetCertificateSubject());
 								verifier.Verify();
 
-								RegisterRequest sessionRequest = JsonHelper.Deserialize<RegisterRequest>(ReadRequestInputStream(request));
+								RegisterRequest sessionRequest = JsonSerializer.FromJson<RegisterRequest>(ReadRequestInputStream(request));
 								TrackedProcess sessionEntry;
 
 								// A card keeps its existing port, so repeated activations do not
 								// reserve new ports.
 								if (_processStore.TryGetProcess(clientSmartCardSerialNumber, out sessionEntry))
 								{
-									Logger.Debug($"Using existing smartcard session: {clientSmartCardSerialNumber} ({sessionEntry.Id()})");
+									Logger.Debug($"Using existing smartcard session: {clientSmartCardSerialNumber} ({sessionEntry.Id})");
 								}
 								else
 								{
@@ -145,12 +134,12 @@ namespace LocalApi
 									// free.
 									sessionEntry = new TrackedProcess(_httpApiBinding.Register(clientSmartCardSerialNumber), process, sessionRequest.SmartCardSessionValidTimeSeconds);
 									_processStore.AddOrUpdateProcess(clientSmartCardSerialNumber, sessionEntry);
-									Logger.Debug($"Created new smartcard session: {clientSmartCardSerialNumber} ({sessionEntry.Id()})");
+									Logger.Debug($"Created new smartcard session: {clientSmartCardSerialNumber} ({sessionEntry.Id})");
 								}
 
 								PortResponse result = new PortResponse
 								{
-									HttpListenerPort = sessionEntry.Id()
+									HttpListenerPort = sessionEntry.Id
 								};
 
 								response.StatusCode = (int)HttpStatusCode.OK;
@@ -218,7 +207,7 @@ namespace LocalApi
 
 		private static void WriteResponseObjectToOutputStream(ApiResponse result, HttpListenerResponse response)
 		{
-			byte[] resultBytes = Encoding.UTF8.GetBytes(JsonHelper.Serialize(result));
+			byte[] resultBytes = Encoding.UTF8.GetBytes(JsonSerializer.ToJson(result));
 			Logger.Debug($"Sending response body: {Encoding.UTF8.GetString(resultBytes)}" + ResourceStrings.GetString2(542));
 			response.ContentType = HttpRequestConstants.ApplicationJson;
 			response.ContentEncoding = Encoding.UTF8;

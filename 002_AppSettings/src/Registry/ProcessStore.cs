@@ -48,7 +48,7 @@ namespace Registry
                 if (TryRemove(item, out var value))
                 {
                     log.Debug(string.Format(StringLookup.ResourceStrings.GetString2(358), item, value.Id));
-                    m_listener.MCryCmrUb8(item, value.Id);
+                    m_listener.Unregister(item, value.Id);
                 }
             }
         }

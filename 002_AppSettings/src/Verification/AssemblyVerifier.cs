@@ -81,7 +81,7 @@ namespace Verification
         {
             using (FileStream stream = File.OpenRead(m_path))
             {
-                return bGFNNeBUK6ppYt3gqg6.AANIx1BCgTAGoqOM4sn.dL7TQKP2Vm(new SHA256Managed().ComputeHash(stream));
+                return ByteConversion.BinaryConverter.BytesToHex(new SHA256Managed().ComputeHash(stream));
             }
         }
 

@@ -8,7 +8,7 @@ namespace xqlLAEO2Ls1i21ASFku
     /// "contenttype".
     /// </summary>
     [DataContract]
-    public class ContentPayload : ContentPayloadBase
+    public class ContentPayload : BaseContracts.RootRecord
     {
         /// <summary>
         /// Stores the given array reference as it is, and null is accepted.
