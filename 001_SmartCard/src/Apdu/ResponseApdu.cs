@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
-using ByteConverter = ByteUtilities.ByteConverter;
+using ByteConverter = ByteConversion.BinaryConverter;
 
 namespace Apdu {
    [DebuggerDisplay("{DebuggerDisplay}")]

@@ -1,5 +1,5 @@
 using System.Runtime.Serialization;
-using ByteUtilities;
+using ByteConversion;
 namespace ApduBases
 {
     /// <summary>
@@ -19,13 +19,13 @@ namespace ApduBases
         public byte[] GetBytes()
         {
             // Decodes on every call; invalid hex shows up here, not when the value is set.
-            return ByteConverter.HexToBytes(Apdu);
+            return BinaryConverter.HexToBytes(Apdu);
         }
         public void SetBytes(byte[] bytes)
         {
             // Replaces the stored apdu; after this, the string and the bytes stay consistent
             // through the converter.
-            Apdu = ByteConverter.BytesToHex(bytes);
+            Apdu = BinaryConverter.BytesToHex(bytes);
         }
         [DataMember(Name = "apdu")]
         protected string Apdu

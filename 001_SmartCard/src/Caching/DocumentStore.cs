@@ -5,7 +5,6 @@ using System.Timers;
 using log4net;
 using System.Security.Cryptography;
 using Documents;
-using ByteUtilities;
 
 namespace Caching
 {
@@ -61,7 +60,7 @@ namespace Caching
             }
             foreach (string documentId in expired)
             {
-                PpIbb4wVhZEi5QEV22.FileCleaner.YEXq82jeRw(documentId);
+                SessionFileCleanup.SessionFileCleaner.DeleteSessionFile(documentId);
             }
         }
         public bool ContainsDocument(string documentId)

@@ -1,28 +1,28 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using b8U72hc2uGgRUPfOeyk;
-using GLMrJxcHQOlUDM4ea6S;
-using IuqLNjclfMTmWTmGTW6;
+using Apdu;
+using ApduCommands;
+using ApduResponses;
+using ApduTransport;
+using Cards2;
 using SmartCard;
-using XA0RD2cpSVfVjmg8h2j;
-using xVbj7VcdBHOggSdoyEL;
-using zu9g35cMtNRbv9b5f5g;
+using SmartCardReader;
 
 namespace CardQuery
 {
-    public class ReaderCardQuery : CoFZVcc91W18ii9akZH
+    public class ReaderCardQuery : ApduProcessor
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public override ICollection<eqY3OjchK8X7jWEpW2E> gsSY4rRnge(IEnumerable<c0P6UUcV3Ek9W4mJRLh> commands, string readerName, string parameter, int? option)
+        public override ICollection<ApduResponse> TransmitCommands(IEnumerable<ApduCommand> commands, string readerName, string parameter, int? option)
         {
             // The lock serialises whole batches, so one batch's commands never interleave with
             // another's on the card.
-            lock (iRGrUdZvdj)
+            lock (syncRoot)
             {
                 // Context and card are disposed in reverse order on every exit, including when a
                 // command throws partway through a batch.
-                using (var context = SmartCardContext.EstablishUserScope())
+                using (var context = CardReader.ForUser())
                     using (var card = OpenCard(context, readerName))
                     {
                         return BuildResults(commands, card);
@@ -31,9 +31,9 @@ namespace CardQuery
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected dCsmFGcwetx4fEIx871 OpenCard(SmartCardContext context, string readerName)
+        protected CardSession OpenCard(CardReader context, string readerName)
         {
-            return context.ConnectReader(readerName);
+            return context.Connect(readerName);
         }
 
         /// <summary>
@@ -42,26 +42,26 @@ namespace CardQuery
         /// are lost.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected ICollection<eqY3OjchK8X7jWEpW2E> BuildResults(
-            IEnumerable<c0P6UUcV3Ek9W4mJRLh> commands,
-            dCsmFGcwetx4fEIx871 card)
+        protected ICollection<ApduResponse> BuildResults(
+            IEnumerable<ApduCommand> commands,
+            CardSession card)
         {
-            List<eqY3OjchK8X7jWEpW2E> results = new List<eqY3OjchK8X7jWEpW2E>();
+            List<ApduResponse> results = new List<ApduResponse>();
             // Select is lazy, so each command is converted just before it is sent rather than all
             // up front.
-            foreach (IMqgHKcc8ogZiP9CMdJ apdu in commands.Select((c0P6UUcV3Ek9W4mJRLh command) => new IMqgHKcc8ogZiP9CMdJ(command.yWxPs1t1Im())))
+            foreach (ResponseApdu apdu in commands.Select((ApduCommand command) => new ResponseApdu(command.GetBytes())))
             {
-                NMHmO2cXot9nsqbm7wc response = card.EeGHbs5Kkt(apdu);
+                ResponseData response = card.ReadResponse(apdu);
                 results.Add(CreateResult(response));
             }
             return results;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static eqY3OjchK8X7jWEpW2E CreateResult(NMHmO2cXot9nsqbm7wc response)
+        private static ApduResponse CreateResult(ResponseData response)
         {
-            eqY3OjchK8X7jWEpW2E result = new eqY3OjchK8X7jWEpW2E();
-            result.k4oPDrDofD(response.V81HYochS9());
+            ApduResponse result = new ApduResponse();
+            result.SetBytes(response.GetBytes());
             return result;
         }
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using ByteUtilities;
 
 namespace Cards2 {
    [DebuggerDisplay("{DebuggerDisplay}")]

@@ -14,8 +14,8 @@ namespace DataReferences
         public int Index { get; set; }
         [DataMember(Name = "data")]
         protected string Data { get; set; }
-        public byte[] GetDataBytes() => ByteUtilities.ByteConverter.HexToBytes(Data);
-        public void SetDataBytes(byte[] o) => Data = ByteUtilities.ByteConverter.BytesToHex(o);
+        public byte[] GetDataBytes() => ByteConversion.BinaryConverter.HexToBytes(Data);
+        public void SetDataBytes(byte[] o) => Data = ByteConversion.BinaryConverter.BytesToHex(o);
 
         /// <summary>
         /// There is no parameterless constructor; the DataContract serializer creates the object

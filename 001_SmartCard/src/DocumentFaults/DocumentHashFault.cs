@@ -11,14 +11,14 @@ namespace DocumentFaults
     {
         [DataMember(Name = "documenthash")]
         protected string DocumentHash { get; set; }
-        public byte[] GetDocumentHashBytes() => ByteUtilities.ByteConverter.HexToBytes(DocumentHash);
-        public void SetDocumentHashBytes(byte[] o) => DocumentHash = ByteUtilities.ByteConverter.BytesToHex(o);
+        public byte[] GetDocumentHashBytes() => ByteConversion.BinaryConverter.HexToBytes(DocumentHash);
+        public void SetDocumentHashBytes(byte[] o) => DocumentHash = ByteConversion.BinaryConverter.BytesToHex(o);
 
         public DocumentHashFault()
         {
         }
 
-        public DocumentHashFault(X6PU6wSQy0fvsZB8Iqw.ErrorCategory o, Exception p) : base(o, p)
+        public DocumentHashFault(ErrorCategories.ErrorCategory o, Exception p) : base(o, p)
         {
         }
 

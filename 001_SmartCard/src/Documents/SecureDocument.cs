@@ -6,7 +6,7 @@ using log4net;
 using System.Text.RegularExpressions;
 using System.Security.Cryptography;
 using Settings;
-using ByteUtilities;
+using ByteConversion;
 
 namespace Documents
 {
@@ -114,7 +114,7 @@ namespace Documents
                 cipher = new TripleDESCryptoServiceProvider();
             }
             Array.Clear(cipher.IV, 0, cipher.IV.Length);
-            cipher.Key = ByteConverter.HexToBytes(hexKey);
+            cipher.Key = BinaryConverter.HexToBytes(hexKey);
         }
         public void StoreEncrypted(byte[] data, string type)
         {

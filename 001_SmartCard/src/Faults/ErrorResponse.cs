@@ -13,12 +13,12 @@ namespace Faults
     public class ErrorResponse : BaseContracts.RootRecord
 
     {
-        private X6PU6wSQy0fvsZB8Iqw.ErrorCategory category;
+        private ErrorCategories.ErrorCategory category;
         private int detail;
         private string message;
 
         [DataMember(Name = "errorcode")]
-        public X6PU6wSQy0fvsZB8Iqw.ErrorCategory Category { get => category; set => category = value; }
+        public ErrorCategories.ErrorCategory Category { get => category; set => category = value; }
         [DataMember(Name = "errordetail")]
         public int Detail { get => detail; set => detail = value; }
         [DataMember(Name = "errormessage")]
@@ -28,7 +28,7 @@ namespace Faults
         {
         }
 
-        public ErrorResponse(X6PU6wSQy0fvsZB8Iqw.ErrorCategory o, Exception p)
+        public ErrorResponse(ErrorCategories.ErrorCategory o, Exception p)
         {
             category = o;
             // The constructor throws if p is null, since the message is read without a check.

@@ -52,13 +52,13 @@ namespace HttpHosting
                 {
                     var request = new HttpRequestWrapper(context.Request);
 
-                    Log.Info(string.Format(Strings.Get(3044), request.Url()));
+                    Log.Info(string.Format(Strings.Get(3044), request.GetUrl()));
 
                     var factory = RequestRouter.ResolveHandler(request);
 
                     RequestRouter.ApplyCorsHeaders(request, response, factory);
 
-                    if (request.HttpMethod().Equals(Strings.Get(3092), StringComparison.InvariantCultureIgnoreCase))
+                    if (request.GetHttpMethod().Equals(Strings.Get(3092), StringComparison.InvariantCultureIgnoreCase))
                     {
                         response.AddResponseHeader(Strings.Get(3110), factory.GetName());
                         response.AddResponseHeader(Strings.Get(3170), Strings.Get(1050));

@@ -14,6 +14,9 @@ using QueryRoutes;
 using QueryStrings;
 using ReadOnlyProviders;
 using ResponseProviders;
+using HttpResponseAdapters;
+using Settings;
+using xoNL29ZiK0SvnliYKcL;
 using Routing;
 using SecureProviders;
 using StandardProviders;
@@ -41,9 +44,9 @@ namespace RequestRouting
         };
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static FactoryBase ResolveHandler(IRequest request)
+        public static FactoryBase ResolveHandler(IHttpRequest request)
         {
-            if (request.Url() == null)
+            if (request.GetUrl() == null)
             {
                 throw new MissingUrlException();
             }
@@ -79,16 +82,16 @@ namespace RequestRouting
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static FactoryBase ApplyRequestOptions(this FactoryBase factory, IRequest request)
+        public static FactoryBase ApplyRequestOptions(this FactoryBase factory, IHttpRequest request)
         {
             string[] segments = GetSegments(request);
 
-            if (!factory.Matches(request.HttpMethod()))
+            if (!factory.Matches(request.GetHttpMethod()))
             {
-                throw new MethodNotAllowedException(request.HttpMethod());
+                throw new MethodNotAllowedException(request.GetHttpMethod());
             }
 
-            (factory as QueryFactoryBase)?.SetQuery(request.Url().Query);
+            (factory as QueryFactoryBase)?.LoadParameters(request.GetUrl().Query);
 
             if (factory.GetIsSecure())
             {
@@ -110,20 +113,20 @@ namespace RequestRouting
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string[] GetSegments(this IRequest request)
+        private static string[] GetSegments(this IHttpRequest request)
         {
-            return request.Url().Segments.Select(x => x.TrimEnd('/')).ToArray();
+            return request.GetUrl().Segments.Select(x => x.TrimEnd('/')).ToArray();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void ApplyCorsHeaders(IRequest request, IHttpResponse response, FactoryBase factory)
+        internal static void ApplyCorsHeaders(IHttpRequest request, IHttpResponse response, FactoryBase factory)
         {
             if (!factory.GetIsEnabled())
             {
                 return;
             }            
 
-            string header = request.Headers()[Strings.Get(2518)];
+            string header = request.GetHeaders()[Strings.Get(2518)];
 
             string origin = string.IsNullOrEmpty(header) ? GetRefererOrigin(request) : header;
 
@@ -139,12 +142,12 @@ namespace RequestRouting
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string GetRefererOrigin(IRequest request)
+        private static string GetRefererOrigin(IHttpRequest request)
         {
             string origin = string.Empty;
             try
             {
-                origin = new Uri(request.Headers()[Strings.Get(2592)]).GetLeftPart(UriPartial.Authority);
+                origin = new Uri(request.GetHeaders()[Strings.Get(2592)]).GetLeftPart(UriPartial.Authority);
             }
             catch (Exception ex) when (ex is ArgumentNullException || ex is UriFormatException)
             {

@@ -7,12 +7,11 @@ using BaseContracts;
 using Documents;
 using EmptyContracts;
 using JsonSerialization;
-using ByteUtilities;
+using ByteConversion;
 using SessionContracts;
 using SessionFaults;
 using SkYVsIUt77T2KadKEZ;
-using X6PU6wSQy0fvsZB8Iqw;
-using x1mUWQc7BiYsvTnrna;
+using ErrorCategories;
 
 #endregion
 
@@ -33,14 +32,14 @@ namespace ResponseHandlers
             {
                 // Sessions older than three hours are purged on every call, before the new one is
                 // added, so the store never keeps more than about three hours of documents.
-                SessionStore.RemoveOlderThan(DateTime.Now.Subtract(TimeSpan.FromHours(3)));
+                SessionStore.RemoveExpired(DateTime.Now.Subtract(TimeSpan.FromHours(3)));
                 DocumentInfo m = (DocumentInfo) o;
                 SecureDocument document = new SecureDocument();
                 document.CreateAesKey();
                 // Document is hex text; each pair of hex digits becomes one byte, so "0A1B" yields
                 // two bytes. The key must exist before this call.
-                document.StoreEncrypted(ByteConverter.HexToBytes(m.Document), m.Identifier);
-                return new SessionRecord(SessionStore.Add(document));
+                document.StoreEncrypted(BinaryConverter.HexToBytes(m.Document), m.ContentType);
+                return new SessionRecord(SessionStore.AddDocument(document));
             }
             catch (Exception ex)
             {

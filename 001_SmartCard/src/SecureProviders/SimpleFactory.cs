@@ -1,7 +1,7 @@
 #region
 
 using ProviderBases;
-using PpIbb4wVhZEi5QEV22;
+using SessionFileCleanup;
 using SkYVsIUt77T2KadKEZ;
 
 #endregion
@@ -21,7 +21,7 @@ namespace SecureProviders
         public override RequestHandler CreateHandler()
         {
             // A new handler is created per call; no handler state is shared.
-            return new FileCleaner();
+            return new SessionFileCleaner();
         }
     }
 }

@@ -11,6 +11,8 @@ using log4net;
 using SessionRequests;
 using SessionResponses;
 using SmartCardErrors;
+using ErrorCategories;
+using SkYVsIUt77T2KadKEZ;
 using Strings = StringTable.StringTable;
 
 namespace Serialization
@@ -27,13 +29,13 @@ namespace Serialization
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected override EmptyRecord Deserialize(byte[] data, Encoding encoding)
+        protected override EmptyRecord Parse(byte[] data, Encoding encoding)
         {
             return JsonSerializer.FromJsonWithEncoding<SessionRequest>(encoding.GetString(data), encoding);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected override RootRecord Serialize(EmptyRecord record)
+        protected override RootRecord Process(EmptyRecord record)
         {
             var request = (SessionRequest)record;
             var response = new SessionResponse();
@@ -49,7 +51,7 @@ namespace Serialization
             {
                 EncodeCommands(successfulRecipients);               
                 ICollection<ApduResponse> messageRoutedProduced =  
-                    RequestHandler.Connection.Transmit(
+                    RequestHandler.Connection.TransmitCommands(
                             successfulRecipients, 
                             serviceName, 
                             session, 

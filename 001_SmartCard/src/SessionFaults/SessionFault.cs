@@ -13,14 +13,14 @@ namespace SessionFaults
         public string SessionRef { get; set; }
         [DataMember(Name = "documenthash")]
         protected string DocumentHash { get; set; }
-        public byte[] GetDocumentHashBytes() => ByteUtilities.ByteConverter.HexToBytes(DocumentHash);
-        public void SetDocumentHashBytes(byte[] o) => DocumentHash = ByteUtilities.ByteConverter.BytesToHex(o);
+        public byte[] GetDocumentHashBytes() => ByteConversion.BinaryConverter.HexToBytes(DocumentHash);
+        public void SetDocumentHashBytes(byte[] o) => DocumentHash = ByteConversion.BinaryConverter.BytesToHex(o);
 
         public SessionFault()
         {
         }
 
-        public SessionFault(X6PU6wSQy0fvsZB8Iqw.ErrorCategory o, Exception p) : base(o, p)
+        public SessionFault(ErrorCategories.ErrorCategory o, Exception p) : base(o, p)
         {
         }
 

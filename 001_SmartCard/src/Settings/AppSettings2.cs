@@ -82,7 +82,7 @@ namespace Settings
         {
             return configurationDirectory;
         }
-        internal static int GetBufferSize()
+        internal static int GetServiceUserHttpPort()
         {
             return serviceUserHttpPort;
         }

@@ -22,8 +22,8 @@ namespace Signing
         /// </summary>
         [DataMember(Name = "key")]
         protected string Key { get; set; }
-        public byte[] GetKeyBytes() => ByteUtilities.ByteConverter.HexToBytes(Key);
-        public void SetKeyBytes(byte[] o) => Key = ByteUtilities.ByteConverter.BytesToHex(o);
+        public byte[] GetKeyBytes() => ByteConversion.BinaryConverter.HexToBytes(Key);
+        public void SetKeyBytes(byte[] o) => Key = ByteConversion.BinaryConverter.BytesToHex(o);
         [DataMember(Name = "url")]
         public string Url { get; set; }
 

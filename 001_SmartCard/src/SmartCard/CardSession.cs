@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ByteUtilities;
 using log4net;
 using System.Linq;
 using System.Threading;
@@ -8,12 +7,10 @@ using System.Runtime.CompilerServices;
 using Apdu;
 using Cards2;
 using Builders;
-using Xnm03tqD9wlUhPtG50X;
 using SmartCardErrors;
 using WinScard;
 using CardHandles;
-using qt0e8hqfxNUPy024tUO;
-using ByteConverter = ByteUtilities.ByteConverter;
+using ByteConverter = ByteConversion.BinaryConverter;
 
 namespace SmartCard {
    public partial class CardSession : IDisposable

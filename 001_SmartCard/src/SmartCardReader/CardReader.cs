@@ -104,7 +104,7 @@ namespace SmartCardReader
 			// A timeout of 0 makes the call return at once with the current state instead of
 			// waiting.
 			SmartCardException.ThrowIfError(NativeMethods.SCardGetStatusChange(this.hContext, 0, rgReaderStates, (uint)rgReaderStates.Length));
-			uint rdrType = rgReaderStates[0].dwCurrentState;
+			uint rdrType = rgReaderStates[0].dwEventState;
 			Log.Debug($"Reader type: {rdrType}");
 			return rdrType;
 		}
@@ -165,10 +165,10 @@ namespace SmartCardReader
 			// the full interval, so real elapsed time can differ.
 			for (uint elapsedMillis = 0; elapsedMillis < timeout.TotalMilliseconds; elapsedMillis += PollIntervalMilliseconds)
 			{
-				// The same state array is passed on every poll, so state returned by one call is
-				// what the next call starts from.
+				// dwCurrentState stays unaware, so each poll answers at once with the reader's state
+				// in dwEventState, which is what the present bit is read from.
 				SmartCardException.ThrowIfError(NativeMethods.SCardGetStatusChange(this.hContext, PollIntervalMilliseconds, rgReaderStates, (uint)rgReaderStates.Length));
-				if (Has(rgReaderStates[0].dwCurrentState, StatePresent))
+				if (Has(rgReaderStates[0].dwEventState, StatePresent))
 				{
 					return;
 				}

@@ -1,4 +1,6 @@
 using System.Runtime.CompilerServices;
+using ErrorCategories;
+using SmartCardErrors;
 
 namespace StatusMapping
 {
@@ -20,7 +22,8 @@ namespace StatusMapping
                 case ErrorCode.REJECTED:
                     return ErrorCategory.HttpCode300_MultipleChoices;
                 default:
-                    return ErrorCategory.HttpCode0;
+                    // Every other kind is a card error, which must not read as success.
+                    return ErrorCategory.InternalError;
             }
         }
 

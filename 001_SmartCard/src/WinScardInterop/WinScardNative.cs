@@ -1,10 +1,9 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Diagnostics.CodeAnalysis;
-using G19pZRc8GdZvdjknxRe;
-using IIcHlbciT1sime6dMoY;
-using dJ6eFIcOtLRxO7pxJJm;
-using g1GRlDcWCMI3uXmiK0M;
+using CardHandles;
+using ContextHandles;
+using WinScard;
 
 namespace WinScardInterop
 {

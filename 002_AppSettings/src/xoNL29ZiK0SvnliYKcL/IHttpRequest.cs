@@ -17,5 +17,6 @@ namespace xoNL29ZiK0SvnliYKcL
         bool IsAuthenticated();
         bool IsLocal();
         System.Uri GetUrl();
+        bool HasEntityBody();
     }
 }

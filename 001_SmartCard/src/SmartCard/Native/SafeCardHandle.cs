@@ -2,7 +2,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.ConstrainedExecution;
 using System.Security.Permissions;
 using Microsoft.Win32.SafeHandles;
-using XaLrgqLCO7x4epF3xVp;
+using WinScard;
 
 namespace Smartcard.Native
 {
@@ -25,7 +25,7 @@ namespace Smartcard.Native
         protected override bool ReleaseHandle()
         {
             // The second argument is the disposition applied to the card on disconnect.
-            return NativeCardApi.SCardDisconnect(handle, 2u) == 0;
+            return NativeMethods.SCardDisconnect(handle, 2u) == 0;
         }
     }
 }

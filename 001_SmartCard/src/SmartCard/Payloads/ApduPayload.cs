@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
-using Cw8BykWAsgrlTQB4CYj;
+using ByteConversion;
 
 namespace Smartcard.Payloads
 {
@@ -33,14 +33,14 @@ namespace Smartcard.Payloads
         public byte[] GetApduBytes()
         {
             // Decodes on each call, so the returned array is a fresh decode of the stored text.
-            return HexConverter.HexToBytes(ApduText);
+            return BinaryConverter.HexToBytes(ApduText);
         }
 
         [SpecialName]
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetApduBytes(byte[] value)
         {
-            ApduText = HexConverter.BytesToHex(value);
+            ApduText = BinaryConverter.BytesToHex(value);
         }
     }
 }

@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
-using fkvJ4winsbYmQ8qOsjW;
+using EmptyContracts;
 
 namespace Smartcard.References
 {
@@ -8,7 +8,7 @@ namespace Smartcard.References
     /// Wraps a session reference string under the serialized name "sessionref".
     /// </summary>
     [DataContract]
-    public class SessionReference : SessionBase
+    public class SessionReference : EmptyRecord
     {
         [DataMember(Name = "sessionref")]
         public string SessionRef { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }

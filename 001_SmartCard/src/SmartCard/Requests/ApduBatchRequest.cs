@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
-using IAiLPgiY759575VjrAB;
-using yPWYAELZLOmxRYvdgXy;
+using EmptyContracts;
+using Smartcard.Commands;
 
 namespace Smartcard.Requests
 {
@@ -11,10 +11,10 @@ namespace Smartcard.Requests
     /// serialized form.
     /// </summary>
     [DataContract]
-    public class ApduBatchRequest : IRequestPayload
+    public class ApduBatchRequest : EmptyRecord
     {
         [DataMember(Name = "apducommands")]
-        public ICollection<ApduCommandItem> ApduCommands { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+        public ICollection<ApduCommand> ApduCommands { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
 
         [DataMember(Name = "session")]
         public string Session { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }

@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
-using IAiLPgiY759575VjrAB;
+using EmptyContracts;
 
 namespace Smartcard.Versioning
 {
@@ -8,7 +8,7 @@ namespace Smartcard.Versioning
     /// Reply carrying a version string under the serialized name "version".
     /// </summary>
     [DataContract]
-    public class VersionInfo : IRequestPayload
+    public class VersionInfo : EmptyRecord
     {
         [DataMember(Name = "version")]
         public string Version { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }

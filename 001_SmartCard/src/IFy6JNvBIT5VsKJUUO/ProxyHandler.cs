@@ -1,0 +1,49 @@
+using System.Text;
+using BaseContracts;
+using CardStatusContracts;
+using EmptyContracts;
+using ProxyProviders;
+using SkYVsIUt77T2KadKEZ;
+using SmartCardErrors;
+using SmartCardReader;
+using StatusMapping;
+
+namespace IFy6JNvBIT5VsKJUUO
+{
+    /// <summary>
+    /// The card status of the reader named by the route.
+    /// </summary>
+    internal class ProxyHandler : RequestHandler
+    {
+        private readonly ProxyFactory factory;
+
+        public ProxyHandler(ProxyFactory factory)
+        {
+            this.factory = factory;
+        }
+
+        protected override EmptyRecord Parse(byte[] o, Encoding p)
+        {
+            return null;
+        }
+
+        protected override RootRecord Process(EmptyRecord o)
+        {
+            CardStatusRecord result = new CardStatusRecord();
+            try
+            {
+                using (CardReader reader = CardReader.ForUser())
+                {
+                    result.CardStatus = (int)StatusCodeMapper.FromFlags(reader.GetReaderStatus(factory.GetRoute()));
+                }
+            }
+            catch (SmartCardException ex)
+            {
+                result.ErrorCode = StatusCodeMapper.ToHttpStatus(ex.Kind());
+                result.ErrorDetail = ex.NativeErrorCode();
+            }
+
+            return result;
+        }
+    }
+}

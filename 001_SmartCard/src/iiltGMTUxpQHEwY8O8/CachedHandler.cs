@@ -1,0 +1,26 @@
+using System.Text;
+using AppInfo;
+using BaseContracts;
+using EmptyContracts;
+using PortContracts;
+using Settings;
+using SkYVsIUt77T2KadKEZ;
+
+namespace iiltGMTUxpQHEwY8O8
+{
+    /// <summary>
+    /// The version and the port the proxy serves on.
+    /// </summary>
+    internal class CachedHandler : RequestHandler
+    {
+        protected override EmptyRecord Parse(byte[] o, Encoding p)
+        {
+            return null;
+        }
+
+        protected override RootRecord Process(EmptyRecord o)
+        {
+            return new NetworkPortRecord { Version = AppDetails.GetVersion(), Port = AppSettings2.GetServiceUserHttpPort() };
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System.Text;
+using BaseContracts;
+using DataReferences;
+using Documents;
+using EmptyContracts;
+using QueryRoutes;
+using SkYVsIUt77T2KadKEZ;
+
+namespace lD7P7iegOP4dvpsnre
+{
+    /// <summary>
+    /// A stored document's content for the URL query's sessionref, tagged with its ref.
+    /// </summary>
+    internal class QueryHandler : RequestHandler
+    {
+        private readonly QueryFactory factory;
+
+        public QueryHandler(QueryFactory factory)
+        {
+            this.factory = factory;
+        }
+
+        protected override EmptyRecord Parse(byte[] o, Encoding p)
+        {
+            return null;
+        }
+
+        protected override RootRecord Process(EmptyRecord o)
+        {
+            SecureDocument document = SessionStore.GetDocument(factory.GetParameter("sessionref"));
+            document.LoadFromTempFile();
+            byte[] data = (byte[])document.GetPayload().Clone();
+            document.ClearPayload();
+            return new DataReference(int.Parse(factory.GetParameter("ref")), data);
+        }
+    }
+}
