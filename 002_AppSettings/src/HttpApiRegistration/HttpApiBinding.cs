@@ -43,8 +43,8 @@ namespace HttpApiRegistration
 		private X509Certificate GetCert()
 		{
 			var pfxCertFilePath = Path.Combine(rootPath, ResourceStrings.GetString2(2352));
-			var certActual = new X509Certificate2();
-			certActual.Import(pfxCertFilePath);
+			// Loaded through the constructor: Mono's certificates are immutable, so Import throws there.
+			var certActual = new X509Certificate2(pfxCertFilePath);
 			// The pfx is read only for its thumbprint. The certificate actually bound is the
 			// matching one in the LocalMachine My store.
 			return CertificateFinder.FindCertificate(certActual.Thumbprint, StoreLocation.LocalMachine, StoreName.My);

@@ -1,0 +1,54 @@
+using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using HttpApiRegistration;
+using Verification;
+using Xunit;
+
+namespace AppSettings.Tests
+{
+    [Collection("service")]
+    public class RuleTests
+    {
+        [Fact]
+        public void AssemblyVerifierModes()
+        {
+            string runtimeFolder = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+            string outside = Path.GetTempFileName();
+            new AssemblyVerifier(outside, AssemblyVerifier.VerifyMode.None, "CN=x").Verify();
+            new AssemblyVerifier(Path.Combine(runtimeFolder, "any"), AssemblyVerifier.VerifyMode.Directory, "CN=x").Verify();
+            Assert.Throws<JnoAMj93o1pjA7sgjB.lQrZMMdQfDggHK6YZy>(() => new AssemblyVerifier(outside, AssemblyVerifier.VerifyMode.Directory, "CN=x").Verify());
+            Assert.Throws<JnoAMj93o1pjA7sgjB.lQrZMMdQfDggHK6YZy>(() => new AssemblyVerifier(Path.Combine(runtimeFolder, "sub", "any"), AssemblyVerifier.VerifyMode.Directory, "CN=x").Verify());
+            // An unsigned file has no signer certificate (Mono hands back an empty one, which the
+            // verifier's X509Certificate2 refuses, where .NET Framework throws while reading it).
+            Assert.ThrowsAny<Exception>(() => new AssemblyVerifier(outside, AssemblyVerifier.VerifyMode.Signature, "CN=x").Verify());
+            File.Delete(outside);
+        }
+
+        [Fact]
+        public void RegisterProbesForTheFirstFreePortInItsRange()
+        {
+            HttpApiBinding binding = new HttpApiBinding(22150, 2);
+            TcpListener first = new TcpListener(IPAddress.Loopback, 22150);
+            first.Start();
+            try
+            {
+                Assert.Equal(22151, binding.Register("S-1-22-1-1"));
+                binding.Unregister("S-1-22-1-1", 22151);
+                Assert.DoesNotContain("ssl 127.0.0.1:22151 ", File.ReadAllText(ServiceFixture.Store));
+
+                TcpListener second = new TcpListener(IPAddress.Loopback, 22151);
+                second.Start();
+                Assert.Throws<ConfigurationException>(() => binding.Register("S-1-22-1-1"));
+                second.Stop();
+            }
+            finally
+            {
+                first.Stop();
+            }
+        }
+    }
+}
