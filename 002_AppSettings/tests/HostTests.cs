@@ -19,7 +19,7 @@ namespace AppSettings.Tests
     /// </summary>
     public class HostTests
     {
-        private static string CopyOfTheBuild()
+        private static string CopyOfTheBuild(string scheme = "https")
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "service-" + Guid.NewGuid().ToString("N"))).FullName;
             foreach (string file in Directory.GetFiles(Path.GetDirectoryName(typeof(Worker).Assembly.Location)))
@@ -28,17 +28,17 @@ namespace AppSettings.Tests
             }
 
             string config = Path.Combine(folder, "AppSettings.exe.config");
-            File.WriteAllText(config, File.ReadAllText(config).Replace("value=\"22000\"", "value=\"22200\""));
+            File.WriteAllText(config, File.ReadAllText(config).Replace("value=\"22000\"", "value=\"22200\"").Replace("value=\"https\"", $"value=\"{scheme}\""));
             return folder;
         }
 
-        private static int Preflight()
+        private static int Preflight(string scheme = "https")
         {
             using (HttpClient client = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => true }))
             {
                 try
                 {
-                    return (int)client.SendAsync(new HttpRequestMessage(HttpMethod.Options, "https://127.0.0.1:22200/proxy10/sign")).Result.StatusCode;
+                    return (int)client.SendAsync(new HttpRequestMessage(HttpMethod.Options, scheme + "://127.0.0.1:22200/proxy10/sign")).Result.StatusCode;
                 }
                 catch (AggregateException)
                 {
@@ -57,14 +57,16 @@ namespace AppSettings.Tests
             return condition();
         }
 
-        [Fact]
-        public void ConsoleModeListensUntilQ()
+        [Theory]
+        [InlineData("https", 204)]
+        [InlineData("http", 400)] // plain HTTP is refused
+        public void ConsoleModeListensUntilQ(string scheme, int status)
         {
-            string folder = CopyOfTheBuild();
+            string folder = CopyOfTheBuild(scheme);
             // ReadKey wants a terminal: script gives the console mode one and passes the keys on.
             using (Process service = Process.Start(new ProcessStartInfo("script", "-qfec \"mono AppSettings.exe 270\" /dev/null") { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true }))
             {
-                Assert.True(WaitFor(() => Preflight() == 204));
+                Assert.True(WaitFor(() => Preflight(scheme) == status));
                 service.StandardInput.Write("xq");
                 service.StandardInput.Flush();
                 Assert.True(service.WaitForExit(10000));
