@@ -29,10 +29,11 @@ namespace SmartCard.Tests
             Assert.True(more.HasMoreData);
             Assert.Equal(new byte[] { 1, 2 }, more.GetPayload());
             Assert.Equal(0x10, more.Sw2);
-            ResponseData done = new ResponseData(new byte[] { 0x62, 0x83 }, 2);
+            ResponseData done = new ResponseData(new byte[] { 0x90, 0x00 }, 2);
             Assert.False(done.HasMoreData);
             Assert.True(done.IsSuccessOrMoreData);
             Assert.Empty(done.GetPayload());
+            Assert.False(new ResponseData(new byte[] { 0x62, 0x83 }, 2).IsSuccessOrMoreData);
         }
 
         [Theory]

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 using ApduResponses;
 using JsonSerialization;
@@ -38,7 +39,10 @@ namespace SmartCard.Tests
         [Fact]
         public void CardErrorsReachTheClientAsErrorCodes()
         {
+            // An empty reader is watched for two seconds, in case a card comes, before it fails.
+            Stopwatch watch = Stopwatch.StartNew();
             SessionResponse empty = SendApdus("Virtual Reader 1", "{\"apdu\":\"00A4040003AABBCC\"}");
+            Assert.InRange(watch.ElapsedMilliseconds, 1500, 10000);
             Assert.True(empty.HasError());
             Assert.Null(empty.ApduResponses);
 

@@ -21,7 +21,8 @@ namespace SmartCard.Tests
 
             factory.LoadParameters("?a53261");
             Assert.Equal("1", factory.GetParameter("?a"));
-            Assert.Throws<ArgumentException>(() => factory.LoadParameters("a532615320a53262"));
+            factory.LoadParameters("a532615320a53262");
+            Assert.Equal("2", factory.GetParameter("a"));
         }
 
         [Theory]

@@ -41,6 +41,7 @@ namespace SmartCard.Tests
 
         [Theory]
         [InlineData("SHA1")]
+        [InlineData("SHA")]
         [InlineData("SHA-256")]
         [InlineData("SHA384")]
         [InlineData("sha512")]
@@ -138,6 +139,15 @@ namespace SmartCard.Tests
             RequestHandler.SessionStore.RemoveExpired(DateTime.Now.AddSeconds(1));
             Assert.False(RequestHandler.SessionStore.ContainsDocument(sessionRef));
             Assert.False(File.Exists(path));
+
+            // The store's own sweep, every MessageErrorCheckIntervalInSeconds, removes a document
+            // left alone for DocumentLifeTime (the test App.config: one and two seconds).
+            string idle = Store();
+            for (int i = 0; i < 50 && RequestHandler.SessionStore.ContainsDocument(idle); i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.False(RequestHandler.SessionStore.ContainsDocument(idle));
         }
     }
 }

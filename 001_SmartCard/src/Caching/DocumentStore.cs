@@ -29,7 +29,7 @@ namespace Caching
             {
                 RemoveExpired(DateTime.Now.Subtract(documentLifeTime));
             };
-            timer.Interval = Settings.AppSettings2.GetMaxMessageSizeInBytes();
+            timer.Interval = Settings.AppSettings2.GetMessageErrorCheckIntervalInSeconds() * 1000;
             timer.Start();
 
         }
@@ -41,20 +41,27 @@ namespace Caching
                 documentId = CreateDocumentId();
             } while ((GetDocument(documentId) != null));
             Log.Debug("Adding to document cache with documentId = " + documentId + ".");
-            documents.Add(documentId, new DocumentEntry(document));
+            lock (documents)
+            {
+                documents.Add(documentId, new DocumentEntry(document));
+            }
             return documentId;
         }
         public void RemoveExpired(DateTime lastAccessLimit)
         {
             List<string> expired = new List<string>();
-            foreach (string documentId in documents.Keys)
+            // The timer sweeps on a pool thread, so every use of the dictionary holds its lock.
+            lock (documents)
             {
-                DocumentEntry entry;
-                if (documents.TryGetValue(documentId, out entry))
+                foreach (string documentId in documents.Keys)
                 {
-                    if (entry.GetLastAccessTime().CompareTo(lastAccessLimit) < 0)
+                    DocumentEntry entry;
+                    if (documents.TryGetValue(documentId, out entry))
                     {
-                        expired.Add(documentId);
+                        if (entry.GetLastAccessTime().CompareTo(lastAccessLimit) < 0)
+                        {
+                            expired.Add(documentId);
+                        }
                     }
                 }
             }
@@ -65,14 +72,20 @@ namespace Caching
         }
         public bool ContainsDocument(string documentId)
         {
-            return documents.ContainsKey(documentId);
+            lock (documents)
+            {
+                return documents.ContainsKey(documentId);
+            }
         }
         public SecureDocument GetDocument(string documentId)
         {
             DocumentEntry entry;
-            if ((!documents.TryGetValue(documentId, out entry)))
+            lock (documents)
             {
-                return null;
+                if ((!documents.TryGetValue(documentId, out entry)))
+                {
+                    return null;
+                }
             }
             entry.Touch();
             return entry.GetDocument();
@@ -80,7 +93,10 @@ namespace Caching
         public void RemoveDocument(string documentId)
         {
             Log.Debug("Removing from document cache with documentId = " + documentId + ".");
-            documents.Remove(documentId);
+            lock (documents)
+            {
+                documents.Remove(documentId);
+            }
         }
         private string CreateDocumentId()
         {

@@ -20,10 +20,10 @@ namespace Cards2 {
       { [MethodImpl(MethodImplOptions.NoInlining)] get { return this.Sw1.ToString("X2") == "9F"; } }
 
       /// <summary>
-      /// True for the status pair 62 83 or whenever SW1 is 9F.
+      /// True for the status pair 90 00 or whenever SW1 is 9F.
       /// </summary>
       public Boolean IsSuccessOrMoreData
-      { [MethodImpl(MethodImplOptions.NoInlining)] get { return this.Sw1.ToString("X2") + this.Sw2.ToString("X2") == "6283"
+      { [MethodImpl(MethodImplOptions.NoInlining)] get { return this.Sw1.ToString("X2") + this.Sw2.ToString("X2") == "9000"
          || this.HasMoreData; } }
 
       /// <summary>

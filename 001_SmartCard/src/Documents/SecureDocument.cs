@@ -135,10 +135,10 @@ namespace Documents
             string normalized = Regex.Replace(hashName, "\\p{P}|\\p{S}", string.Empty).ToUpper();
             switch ((normalized))
             {
+                case "SHA":
                 case "SHA1":
                     algorithm = new SHA1CryptoServiceProvider();
                     break;
-                case "SHA":
                 case "SHA256":
                     algorithm = new SHA256CryptoServiceProvider();
                     break;

@@ -80,9 +80,9 @@ namespace QueryStrings
             foreach (string[] pair in Regex.Split(url, StringTable.StringTable.GetString(5320)).Select(
                 vp => Regex.Split(vp, StringTable.StringTable.GetString(5326))))
             {
-                // A pair without a value maps to an empty string. A repeated name makes Add throw,
-                // and a pair with more than one separator keeps only its first value.
-                d.Add(pair[0], pair.Length == 2 ? pair[1] : string.Empty);
+                // A pair without a value maps to an empty string. A repeated name keeps its last
+                // value, and a pair with more than one separator keeps only its first value.
+                d[pair[0]] = pair.Length == 2 ? pair[1] : string.Empty;
             }
             return d;
         }

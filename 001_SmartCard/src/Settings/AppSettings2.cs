@@ -41,7 +41,7 @@ namespace Settings
             validateCertificate = bool.Parse(GetSetting("PluginConfig.ValidateCertificate", "False"));
             documentLifeTime = int.Parse(GetSetting("PluginConfig.DocumentLifeTime", "86400"));
             timeOut = int.Parse(GetSetting("PluginConfig.TimeOut", "60"));
-            key = GetSetting("PluginConfig.Key", "3D2E199BB5B6A4771D8ABA12463DA394");
+            key = GetSetting("PluginConfig.Key", null);
             servicePointDepth = int.Parse(GetSetting("PluginConfig.ServicePointDepth", "50"));
             someKeyServiceName = GetSetting("PluginConfig.SomekeyServiceName", "Quasatro_SMS_Koe");
             configurationDirectory = GetSetting("PluginConfig.ConfigurationDirectory", "c:\\Quasatro\\SOKO\\tjenester\\etc");

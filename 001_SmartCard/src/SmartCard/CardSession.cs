@@ -59,7 +59,7 @@ namespace SmartCard {
          // The lengths are reset before each call because SCardStatus overwrites them with the
          // sizes actually returned.
          SmartCardException.ThrowIfError(NativeMethods.SCardStatus(handle, readerNameBuffer, ref readerNameLength, out state, out activeProtocol, atrBuffer, ref atrLength));
-            var statusText = ((CardStatus)state).ToString("X2");
+            var statusText = ((CardStatus)state).ToString("X");
             log.Debug($"Status response: {statusText}");
          } 
          catch (Exception ex) { log.Debug("Status error:", ex); }

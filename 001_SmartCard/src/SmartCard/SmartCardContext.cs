@@ -24,6 +24,11 @@ namespace SmartCard
         /// </summary>
         private const uint StatePresent = 0x20;
 
+        /// <summary>
+        /// SCARD_E_NO_READERS_AVAILABLE, the answer to a listing when no reader is attached.
+        /// </summary>
+        private const uint NoReadersAvailable = 0x8010002E;
+
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private readonly ContextHandle contextHandle;
 
@@ -77,9 +82,15 @@ namespace SmartCard
         {
             Log.Debug(OgOCKQHjAOuQPKo3x1W.qG24sjHCR3y3G5xPaFS.jSCwcgOCKQ(5888));
 
-            // First call passes no buffer and only reports the needed size in length.
+            // First call passes no buffer and only reports the needed size in length; with no
+            // reader attached it answers NoReadersAvailable, which is the empty list.
             int length = 0;
-            PcscException.ThrowOnError(WinScardNative.SCardListReaders(contextHandle, null, null, ref length));
+            int result = WinScardNative.SCardListReaders(contextHandle, null, null, ref length);
+            if ((uint)result == NoReadersAvailable)
+            {
+                return new string[0];
+            }
+            PcscException.ThrowOnError(result);
 
             byte[] buffer = new byte[length];
             // Second call fills a buffer of that size; a reader added between the calls can make
@@ -87,7 +98,7 @@ namespace SmartCard
             PcscException.ThrowOnError(WinScardNative.SCardListReaders(contextHandle, null, buffer, ref length));
 
             // The native list is NUL-separated and ends with a double NUL; RemoveEmptyEntries
-            // drops the trailing empties, so no readers gives an empty array.
+            // drops the trailing empties.
             string[] readers = Encoding.ASCII.GetString(buffer).Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
 
             Log.Debug(string.Format(OgOCKQHjAOuQPKo3x1W.qG24sjHCR3y3G5xPaFS.jSCwcgOCKQ(5924), (object)readers));

@@ -21,6 +21,8 @@ namespace SmartCardReader
 	{
 		private const uint PollIntervalMilliseconds = 10;
 		private const uint StatePresent = 0x20;
+		private const int ScardETimeout = unchecked((int)0x8010000A);
+		private const int ScardENoReadersAvailable = unchecked((int)0x8010002E);
 
 		private static readonly ILog Log = LogManager.GetLogger(typeof(CardReader));
 		private readonly ContextHandle hContext;
@@ -83,14 +85,19 @@ namespace SmartCardReader
 			Log.Debug("Getting readers");
 			int cch = 0;
 			// The first call passes no buffer and only reports the needed length in cch. The
-			// second call fills a buffer of that length.
-			SmartCardException.ThrowIfError(NativeMethods.SCardListReaders(this.hContext, null, null, ref cch));
+			// second call fills a buffer of that length. With no reader attached the first call
+			// answers SCARD_E_NO_READERS_AVAILABLE, which is the empty list.
+			int result = NativeMethods.SCardListReaders(this.hContext, null, null, ref cch);
+			if (result == ScardENoReadersAvailable)
+			{
+				return new string[0];
+			}
+			SmartCardException.ThrowIfError(result);
 			byte[] buffer = new byte[cch];
 			SmartCardException.ThrowIfError(NativeMethods.SCardListReaders(this.hContext, null, buffer, ref cch));
 
 			// The result is a multi-string: names separated by NUL and ended by an extra NUL. new
-			// char[1] is a single NUL separator, and RemoveEmptyEntries drops the empty pieces, so
-			// having no readers yields an empty array.
+			// char[1] is a single NUL separator, and RemoveEmptyEntries drops the empty pieces.
 			string[] readerNames = Encoding.ASCII.GetString(buffer).Split(new char[1], StringSplitOptions.RemoveEmptyEntries);
 			Log.Debug("List of readers: " + string.Join(Environment.NewLine, readerNames));
 			return readerNames;
@@ -165,13 +172,19 @@ namespace SmartCardReader
 			// the full interval, so real elapsed time can differ.
 			for (uint elapsedMillis = 0; elapsedMillis < timeout.TotalMilliseconds; elapsedMillis += PollIntervalMilliseconds)
 			{
-				// dwCurrentState stays unaware, so each poll answers at once with the reader's state
-				// in dwEventState, which is what the present bit is read from.
-				SmartCardException.ThrowIfError(NativeMethods.SCardGetStatusChange(this.hContext, PollIntervalMilliseconds, rgReaderStates, (uint)rgReaderStates.Length));
+				// The first poll starts unaware and answers at once with the reader's state in
+				// dwEventState; each later one starts from the state the last poll returned, so it
+				// waits up to its interval for a change and answers SCARD_E_TIMEOUT if none comes.
+				int result = NativeMethods.SCardGetStatusChange(this.hContext, PollIntervalMilliseconds, rgReaderStates, (uint)rgReaderStates.Length);
+				if (result != ScardETimeout)
+				{
+					SmartCardException.ThrowIfError(result);
+				}
 				if (Has(rgReaderStates[0].dwEventState, StatePresent))
 				{
 					return;
 				}
+				rgReaderStates[0].dwCurrentState = rgReaderStates[0].dwEventState;
 			}
 
 			// Reached only when no poll saw the present bit within the timeout.

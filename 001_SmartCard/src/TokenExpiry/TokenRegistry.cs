@@ -56,7 +56,10 @@ namespace TokenExpiry
             
             Log.Debug(string.Format("ultimate-created=[{0}]", sc));
 
-            entries.Add(sc, new TokenEntry(principal));
+            lock (entries)
+            {
+                entries.Add(sc, new TokenEntry(principal));
+            }
 
             return sc;
         }
@@ -65,19 +68,23 @@ namespace TokenExpiry
         {
             var now = cutoff;
             var toRemove = new List<string>();
-            // Candidates are gathered first; removal goes through TokenStore instead of editing
+            // Candidates are gathered first, under the lock that every use of entries holds since
+            // the timer runs on a pool thread; removal goes through TokenStore instead of editing
             // entries here.
-            foreach (var t in entries.Keys)
+            lock (entries)
             {
-                TokenEntry cS;
-                if (!entries.TryGetValue(t, out cS))
+                foreach (var t in entries.Keys)
                 {
-                    continue;   
-                }
-                
-                if (cS.GetLastTouched().CompareTo(now) < 0)
-                {
-                    toRemove.Add(t);
+                    TokenEntry cS;
+                    if (!entries.TryGetValue(t, out cS))
+                    {
+                        continue;   
+                    }
+                    
+                    if (cS.GetLastTouched().CompareTo(now) < 0)
+                    {
+                        toRemove.Add(t);
+                    }
                 }
             }
 
@@ -89,15 +96,21 @@ namespace TokenExpiry
 
         public bool Contains(string o)
         {
-            return entries.ContainsKey(o);
+            lock (entries)
+            {
+                return entries.ContainsKey(o);
+            }
         }
 
         public Principal Find(string o)
         {
             TokenEntry qW;
-            if (!entries.TryGetValue(o, out qW))
+            lock (entries)
             {
-                return null;
+                if (!entries.TryGetValue(o, out qW))
+                {
+                    return null;
+                }
             }
 
             qW.Touch();
@@ -107,7 +120,10 @@ namespace TokenExpiry
         public void Unregister(string o)
         {
             Log.Debug(string.Format("ultimate-removed=[{0}]", o));
-            entries.Remove(o);
+            lock (entries)
+            {
+                entries.Remove(o);
+            }
         }
 
         private string NewTokenId()

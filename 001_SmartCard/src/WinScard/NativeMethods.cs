@@ -38,7 +38,7 @@ namespace WinScard
 		public static extern int SCardFreeMemory(ContextHandle hContext, IntPtr memoryBlockPtr);
 
 		[DllImport("winscard.dll", EntryPoint = "SCardGetAttrib", SetLastError = true)]
-		public static extern int SCardGetAttrib(ContextHandle hCard, uint dwAttrId, [Out] byte[] pbAttr, ref int pcbAttrLen);
+		public static extern int SCardGetAttrib(CardHandle hCard, uint dwAttrId, [Out] byte[] pbAttr, ref int pcbAttrLen);
 
 		[DllImport("winscard.dll", EntryPoint = "SCardGetStatusChange")]
 		public static extern int SCardGetStatusChange(ContextHandle hContext, uint dwTimeout, [In, Out] ReaderState[] rgReaderStates, uint cReaders);
@@ -59,7 +59,7 @@ namespace WinScard
 		internal static extern int SCardBeginTransaction(CardHandle hCard);
 
 		[DllImport("winscard.dll", EntryPoint = "SCardEndTransaction", SetLastError = true)]
-		internal static extern int SCardEndTransaction(ContextHandle hCard, uint dwDisposition);
+		internal static extern int SCardEndTransaction(CardHandle hCard, uint dwDisposition);
 
 		[DllImport("winscard.dll", EntryPoint = "SCardStatus", CharSet = CharSet.Auto)]
 		internal static extern int SCardStatus([In] CardHandle hCard, [Out] byte[] mszReaderName, [In, Out] ref int pcchReaderLen, out int pdwState, out int pdwProtocol, [Out] byte[] pbAtr, [In, Out] ref int atrLen);

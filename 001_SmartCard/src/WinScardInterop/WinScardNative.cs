@@ -39,7 +39,7 @@ namespace WinScardInterop
         [DllImport("WinScard.dll", EntryPoint = "SCardFreeMemory")]
         public static extern int SCardFreeMemory(ContextHandle context, IntPtr memory);
         [DllImport("WinScard.dll", EntryPoint = "SCardGetAttrib", SetLastError = true)]
-        public static extern int SCardGetAttrib(ContextHandle card, uint attributeId, [Out] byte[] attribute, ref int attributeLength);
+        public static extern int SCardGetAttrib(CardHandle card, uint attributeId, [Out] byte[] attribute, ref int attributeLength);
 
         /// <summary>
         /// readerStates is marshalled both ways, so the event state written by the native call is
