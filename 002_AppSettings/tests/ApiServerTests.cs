@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -70,6 +71,12 @@ namespace AppSettings.Tests
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "unverified-caller")).FullName;
             File.Copy("/usr/bin/curl", Path.Combine(folder, "curl"), true);
             Assert.EndsWith(" 500", ServiceFixture.Curl(Path.Combine(folder, "curl"), "activate", "{\"version\":\"1\"}"));
+
+            // A POST with no length: the listener answers 411 itself and closes the response.
+            using (Process post = Process.Start(new ProcessStartInfo("curl", "-sk -o /dev/null -X POST " + ServiceFixture.Base + "activate") { UseShellExecute = false }))
+            {
+                post.WaitForExit();
+            }
 
             Assert.Equal(204, (int)ServiceFixture.Send(HttpMethod.Options, "sign").StatusCode);
         }

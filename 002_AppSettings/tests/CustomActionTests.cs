@@ -56,8 +56,7 @@ namespace AppSettings.Tests
             string installDir = Directory.CreateDirectory(Path.Combine(programFiles, "install")).FullName;
             // On this machine the folder's backslashes are part of its name.
             string installer = Directory.CreateDirectory(Path.Combine(programFiles, Constant("ProgramDataCertificatesDirectory"), "one")).FullName;
-            File.WriteAllText(Path.Combine(installer, "setup64.bat"), "setup");
-            string started = installer + Constant("CertificateFileName");
+            string started = Path.Combine(installer, "setup64.bat");
             File.WriteAllText(started, "#!/bin/sh\necho started > started.txt\n");
             Process.Start("chmod", "+x \"" + started + "\"").WaitForExit();
             string key = Constant("ProgramFilesRegistrySubKey");

@@ -232,7 +232,7 @@ namespace KRL7AQoo0rvrRL6g3U
 				{
 					// The backup copy is overwritten on every run.
 					File.Copy(Path.Combine(installerDir, WhfStartScript), Path.Combine(installerDir, WhfStartScript + ".bak"), true);
-					var arguments = string.Format(@"/C ""{1}{0}""", CertificateFileName, installerDir);						
+					var arguments = string.Format(@"/C ""{0}""", Path.Combine(installerDir, WhfStartScript));
 
 					var result = ExecuteProcess("cmd.exe", arguments, destinationDirectory);
 
@@ -244,6 +244,7 @@ namespace KRL7AQoo0rvrRL6g3U
 			catch (Exception ex)
 			{
 				OperationFailed(session, string.Format("Error installing service from dir: {0}", installerBaseDir), ex);
+				throw;
 			}
 		}
 
@@ -290,9 +291,9 @@ namespace KRL7AQoo0rvrRL6g3U
 				foreach (var installerDir in Directory.GetDirectories(installerBaseDir))
 				{
 					var arguments = string.Format("/C \"{0}\"", installerDir);
-					// A directory is run up to 10 times while each exit code stays 0. The first
-					// nonzero exit code stops the loop.
-					for (int i = 0, exitCode = 0; exitCode == 0 && i < 10; i++)
+					// A directory is run up to 10 times while its exit code stays nonzero. The first
+					// zero exit code stops the loop.
+					for (int i = 0, exitCode = -1; exitCode != 0 && i < 10; i++)
 					{
 						exitCode = ExecuteProcess("cmd.exe", arguments, destinationDirectory);
 					}

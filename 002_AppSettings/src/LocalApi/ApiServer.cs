@@ -167,16 +167,32 @@ namespace LocalApi
 							exceptionMessageFormat = "Error occurred during GetExtendedTcpTable call:\r\n";
 						}
 						Logger.Error(exceptionMessageFormat + e.Message, e);
-						if (response != null)
+						// A response already sent or closed (the client went away, the listener
+						// answered it itself, or it is the previous request's) refuses the status,
+						// and the loop goes on.
+						try
 						{
-							response.StatusCode = statusCode;
+							if (response != null)
+							{
+								response.StatusCode = statusCode;
+							}
+						}
+						catch
+						{
 						}
 					}
 					finally
 					{
 						// Closing the stream sends the reply. The same response object is reused
-						// across iterations until the next GetContext replaces it.
-						response?.OutputStream.Close();
+						// across iterations until the next GetContext replaces it; closing one that
+						// is gone throws, which is let pass as above.
+						try
+						{
+							response?.OutputStream.Close();
+						}
+						catch
+						{
+						}
 					}
 				}
 			}

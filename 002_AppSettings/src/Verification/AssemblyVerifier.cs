@@ -62,9 +62,10 @@ namespace Verification
 
                     return;
                 case VerifyMode.Signature:
-                    // Files whose SHA-256 already passed are skipped, so the certificate and
-                    // signature check runs once per content, even under a new path.
-                    string hash = ComputeFileHash();
+                    // Files whose SHA-256 already passed for this signer are skipped, so the
+                    // certificate and signature check runs once per content and signer, even
+                    // under a new path.
+                    string hash = m_signer + ComputeFileHash();
                     if (s_verifiedHashes.Contains(hash))
                     {
                         return;
@@ -98,16 +99,16 @@ namespace Verification
             }
 
             X509Certificate2 certificate2 = new X509Certificate2(certificate);
-            // A thumbprint that already passed skips the subject and chain checks.
+            // The whole subject, as a parsed name, has to be the signer's.
+            if (!certificate2.SubjectName.Name.Equals(new X500DistinguishedName(m_signer).Name))
+            {
+                throw new JnoAMj93o1pjA7sgjB.lQrZMMdQfDggHK6YZy(StringLookup.ResourceStrings.GetString2(622) + certificate2.Subject + StringLookup.ResourceStrings.GetString2(542));
+            }
+
+            // A thumbprint that already passed skips the chain check.
             if (s_trustedThumbprints.Contains(certificate2.Thumbprint))
             {
                 return;
-            }
-
-            // The subject only has to contain the signer text as a substring.
-            if (!certificate2.Subject.Contains(m_signer))
-            {
-                throw new JnoAMj93o1pjA7sgjB.lQrZMMdQfDggHK6YZy(StringLookup.ResourceStrings.GetString2(622) + certificate2.Subject + StringLookup.ResourceStrings.GetString2(542));
             }
 
             X509Chain chain = new X509Chain
