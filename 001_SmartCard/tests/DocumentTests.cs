@@ -11,7 +11,7 @@ using DocumentFaults;
 using JsonSerialization;
 using SessionContracts;
 using SessionFaults;
-using SkYVsIUt77T2KadKEZ;
+using RequestHandlers;
 using Xunit;
 
 namespace SmartCard.Tests

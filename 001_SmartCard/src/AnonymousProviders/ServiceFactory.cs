@@ -1,8 +1,8 @@
 #region
 
 using ProviderBases;
-using ps0rcVPviW5cbDS0Fq;
-using SkYVsIUt77T2KadKEZ;
+using ServiceHandlers;
+using RequestHandlers;
 
 #endregion
 

@@ -1,8 +1,8 @@
 #region
 
 using ProviderBases;
-using iiltGMTUxpQHEwY8O8;
-using SkYVsIUt77T2KadKEZ;
+using CachedHandlers;
+using RequestHandlers;
 
 #endregion
 

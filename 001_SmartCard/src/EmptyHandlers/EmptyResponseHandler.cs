@@ -4,7 +4,7 @@ using System.Text;
 using AppInfo;
 using BaseContracts;
 using EmptyContracts;
-using SkYVsIUt77T2KadKEZ;
+using RequestHandlers;
 using VersionContracts;
 
 #endregion

@@ -2,7 +2,7 @@
 
 using ProviderBases;
 using Serialization;
-using SkYVsIUt77T2KadKEZ;
+using RequestHandlers;
 
 #endregion
 

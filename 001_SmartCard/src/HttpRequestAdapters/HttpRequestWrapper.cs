@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Net;
 using System.Text;
-using xoNL29ZiK0SvnliYKcL;
 
 namespace HttpRequestAdapters
 {

@@ -2,7 +2,7 @@
 
 using EmptyHandlers;
 using ProviderBases;
-using SkYVsIUt77T2KadKEZ;
+using RequestHandlers;
 
 #endregion
 

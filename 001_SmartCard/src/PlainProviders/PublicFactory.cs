@@ -1,8 +1,8 @@
 #region
 
 using ProviderBases;
-using JKHUKK63xqayFNl3Cr;
-using SkYVsIUt77T2KadKEZ;
+using PublicHandlers;
+using RequestHandlers;
 
 #endregion
 

@@ -1,8 +1,8 @@
 #region
 
 using ProviderBases;
-using IFy6JNvBIT5VsKJUUO;
-using SkYVsIUt77T2KadKEZ;
+using ProxyHandlers;
+using RequestHandlers;
 
 #endregion
 

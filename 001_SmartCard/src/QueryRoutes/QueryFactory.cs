@@ -1,8 +1,8 @@
 #region
 
 using QueryStrings;
-using SkYVsIUt77T2KadKEZ;
-using lD7P7iegOP4dvpsnre;
+using RequestHandlers;
+using QueryHandlers;
 
 #endregion
 

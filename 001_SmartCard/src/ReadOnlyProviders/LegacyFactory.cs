@@ -1,8 +1,8 @@
 #region
 
 using ProviderBases;
-using RQ2MWfA3DPTCfJt0iy;
-using SkYVsIUt77T2KadKEZ;
+using LegacyHandlers;
+using RequestHandlers;
 
 #endregion
 

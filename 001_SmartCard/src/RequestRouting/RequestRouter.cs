@@ -16,7 +16,7 @@ using ReadOnlyProviders;
 using ResponseProviders;
 using HttpResponseAdapters;
 using Settings;
-using xoNL29ZiK0SvnliYKcL;
+using HttpRequestAdapters;
 using Routing;
 using SecureProviders;
 using StandardProviders;

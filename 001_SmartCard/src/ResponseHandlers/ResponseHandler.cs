@@ -10,7 +10,7 @@ using JsonSerialization;
 using ByteConversion;
 using SessionContracts;
 using SessionFaults;
-using SkYVsIUt77T2KadKEZ;
+using RequestHandlers;
 using ErrorCategories;
 
 #endregion

@@ -2,7 +2,7 @@
 
 using ProviderBases;
 using ResponseHandlers;
-using SkYVsIUt77T2KadKEZ;
+using RequestHandlers;
 
 #endregion
 

@@ -1,6 +1,6 @@
 #region
 
-using SkYVsIUt77T2KadKEZ;
+using RequestHandlers;
 
 #endregion
 

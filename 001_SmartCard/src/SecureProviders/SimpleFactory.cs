@@ -2,7 +2,7 @@
 
 using ProviderBases;
 using SessionFileCleanup;
-using SkYVsIUt77T2KadKEZ;
+using RequestHandlers;
 
 #endregion
 

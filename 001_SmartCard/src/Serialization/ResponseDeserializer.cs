@@ -12,7 +12,7 @@ using SessionRequests;
 using SessionResponses;
 using SmartCardErrors;
 using ErrorCategories;
-using SkYVsIUt77T2KadKEZ;
+using RequestHandlers;
 using Strings = StringTable.StringTable;
 
 namespace Serialization

@@ -9,7 +9,7 @@ using EmptyContracts;
 using JsonSerialization;
 using log4net;
 using SessionReferences;
-using SkYVsIUt77T2KadKEZ;
+using RequestHandlers;
 
 namespace SessionFileCleanup
 {

@@ -1,8 +1,8 @@
 #region
 
 using ProviderBases;
-using SkYVsIUt77T2KadKEZ;
-using oOI9DbKp3r7fN9maYx;
+using RequestHandlers;
+using ClientHandlers;
 
 #endregion
 

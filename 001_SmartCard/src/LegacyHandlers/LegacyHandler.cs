@@ -8,9 +8,9 @@ using ErrorCategories;
 using JsonSerialization;
 using SessionFaults;
 using Signing;
-using SkYVsIUt77T2KadKEZ;
+using RequestHandlers;
 
-namespace RQ2MWfA3DPTCfJt0iy
+namespace LegacyHandlers
 {
     /// <summary>
     /// Downloads a document (decrypting it when a key is given), stores it and answers with its

@@ -4,9 +4,9 @@ using DataReferences;
 using Documents;
 using EmptyContracts;
 using QueryRoutes;
-using SkYVsIUt77T2KadKEZ;
+using RequestHandlers;
 
-namespace lD7P7iegOP4dvpsnre
+namespace QueryHandlers
 {
     /// <summary>
     /// A stored document's content for the URL query's sessionref, tagged with its ref.

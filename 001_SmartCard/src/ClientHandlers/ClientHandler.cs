@@ -5,9 +5,9 @@ using Documents;
 using EmptyContracts;
 using JsonSerialization;
 using SessionReferences;
-using SkYVsIUt77T2KadKEZ;
+using RequestHandlers;
 
-namespace oOI9DbKp3r7fN9maYx
+namespace ClientHandlers
 {
     /// <summary>
     /// The content and content type of a stored document.

@@ -4,12 +4,12 @@ using BaseContracts;
 using Cards;
 using EmptyContracts;
 using ReaderContracts;
-using SkYVsIUt77T2KadKEZ;
+using RequestHandlers;
 using SmartCardErrors;
 using SmartCardReader;
 using StatusMapping;
 
-namespace ps0rcVPviW5cbDS0Fq
+namespace ServiceHandlers
 {
     /// <summary>
     /// Lists the readers, each with its card status.

@@ -1,6 +1,6 @@
 using System.Collections.Specialized;
 
-namespace xoNL29ZiK0SvnliYKcL
+namespace HttpRequestAdapters
 {
     /// <summary>
     /// Abstraction over an incoming HTTP request, giving access to its headers, body stream, URL

@@ -4,9 +4,9 @@ using BaseContracts;
 using EmptyContracts;
 using PortContracts;
 using Settings;
-using SkYVsIUt77T2KadKEZ;
+using RequestHandlers;
 
-namespace iiltGMTUxpQHEwY8O8
+namespace CachedHandlers
 {
     /// <summary>
     /// The version and the port the proxy serves on.

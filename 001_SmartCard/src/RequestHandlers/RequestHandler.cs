@@ -9,9 +9,9 @@ using EmptyContracts;
 using HttpResponseAdapters;
 using JsonSerialization;
 using RequestRouting;
-using xoNL29ZiK0SvnliYKcL;
+using HttpRequestAdapters;
 
-namespace SkYVsIUt77T2KadKEZ
+namespace RequestHandlers
 {
     /// <summary>
     /// Base of every route's handler. ReadRequest parses the body into a record; WriteResponse

@@ -6,9 +6,9 @@ using EmptyContracts;
 using ErrorCategories;
 using JsonSerialization;
 using SessionHashes;
-using SkYVsIUt77T2KadKEZ;
+using RequestHandlers;
 
-namespace JKHUKK63xqayFNl3Cr
+namespace PublicHandlers
 {
     /// <summary>
     /// The hash of a stored document.

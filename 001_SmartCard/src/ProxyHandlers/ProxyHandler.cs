@@ -3,12 +3,12 @@ using BaseContracts;
 using CardStatusContracts;
 using EmptyContracts;
 using ProxyProviders;
-using SkYVsIUt77T2KadKEZ;
+using RequestHandlers;
 using SmartCardErrors;
 using SmartCardReader;
 using StatusMapping;
 
-namespace IFy6JNvBIT5VsKJUUO
+namespace ProxyHandlers
 {
     /// <summary>
     /// The card status of the reader named by the route.
