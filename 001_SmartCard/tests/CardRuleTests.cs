@@ -1,6 +1,6 @@
 using System;
 using Apdu;
-using Cards2;
+using Cards;
 using ErrorCategories;
 using ErrorCodes;
 using SmartCardErrors;

@@ -5,7 +5,7 @@ using Apdu;
 using ApduCommands;
 using ApduResponses;
 using ApduTransport;
-using Cards2;
+using Cards;
 using SmartCard;
 using SmartCardReader;
 

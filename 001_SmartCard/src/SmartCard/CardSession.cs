@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Runtime.CompilerServices;
 using Apdu;
-using Cards2;
+using Cards;
 using Builders;
 using SmartCardErrors;
 using WinScard;

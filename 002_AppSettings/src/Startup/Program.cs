@@ -1,5 +1,5 @@
 using Workers;
-using ServiceHost2;
+using ServiceHost;
 using System;
 using System.Linq;
 using System.IO;

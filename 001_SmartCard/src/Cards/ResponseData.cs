@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
 
-namespace Cards2 {
+namespace Cards {
    [DebuggerDisplay("{DebuggerDisplay}")]
    public class  ResponseData
    {

@@ -4,7 +4,7 @@ using System.ServiceProcess;
 using log4net;
 using Workers;
 
-namespace ServiceHost2
+namespace ServiceHost
 {
     /// <summary>
     /// Windows service entry that owns one Worker, created in OnStart and stopped in OnStop.
