@@ -13,12 +13,12 @@ namespace CachedHandlers
     /// </summary>
     internal class CachedHandler : RequestHandler
     {
-        protected override EmptyRecord Parse(byte[] o, Encoding p)
+        protected override EmptyRecord Parse(byte[] body, Encoding encoding)
         {
             return null;
         }
 
-        protected override RootRecord Process(EmptyRecord o)
+        protected override RootRecord Process(EmptyRecord record)
         {
             return new NetworkPortRecord { Version = AppDetails.GetVersion(), Port = AppSettings2.GetServiceUserHttpPort() };
         }

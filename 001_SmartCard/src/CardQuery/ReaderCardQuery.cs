@@ -14,7 +14,7 @@ namespace CardQuery
     public class ReaderCardQuery : ApduProcessor
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public override ICollection<ApduResponse> TransmitCommands(IEnumerable<ApduCommand> commands, string readerName, string parameter, int? option)
+        public override ICollection<ApduResponse> TransmitCommands(IEnumerable<ApduCommand> commands, string readerName, string session, int? timeout)
         {
             // The lock serialises whole batches, so one batch's commands never interleave with
             // another's on the card.

@@ -14,14 +14,14 @@ namespace ClientHandlers
     /// </summary>
     internal class ClientHandler : RequestHandler
     {
-        protected override EmptyRecord Parse(byte[] o, Encoding p)
+        protected override EmptyRecord Parse(byte[] body, Encoding encoding)
         {
-            return JsonSerializer.FromJsonWithEncoding<SessionReference>(p.GetString(o), p);
+            return JsonSerializer.FromJsonWithEncoding<SessionReference>(encoding.GetString(body), encoding);
         }
 
-        protected override RootRecord Process(EmptyRecord o)
+        protected override RootRecord Process(EmptyRecord record)
         {
-            SecureDocument document = SessionStore.GetDocument(((SessionReference)o).SessionRef);
+            SecureDocument document = SessionStore.GetDocument(((SessionReference)record).SessionRef);
             document.LoadFromTempFile();
             byte[] content = (byte[])document.GetPayload().Clone();
             document.ClearPayload();

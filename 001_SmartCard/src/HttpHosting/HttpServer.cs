@@ -18,7 +18,7 @@ namespace HttpHosting
 {
     internal class HttpServer
     {
-        private static readonly ILog Log = LogManager.GetLogger(typeof(HttpHosting.HttpServer));
+        private static readonly ILog Log = LogManager.GetLogger(typeof(HttpServer));
         private readonly CustomUriBuilder uriBuilder;
         private HttpListener listener;
 
@@ -67,7 +67,7 @@ namespace HttpHosting
                         continue;
                     }
                     
-                    RequestRouting.RequestRouter.ApplyRequestOptions(factory, request);
+                    RequestRouter.ApplyRequestOptions(factory, request);
                     
                     var handler = factory.CreateHandler();
 
@@ -78,33 +78,33 @@ namespace HttpHosting
 
                     handler.WriteResponse(response);
                 }
-                catch (DisallowedOriginException bw)
+                catch (DisallowedOriginException ex)
                 {
-                    Log.Error(bw);
+                    Log.Error(ex);
 
                     response.SetStatusCode(403);
 
                     continue;
                 }
-                catch (BadRequestException bx)
+                catch (BadRequestException ex)
                 {
-                    Log.Error(bx);
+                    Log.Error(ex);
 
                     response.SetStatusCode(400);
 
                     continue;
                 }
-                catch (InvalidInputException by)
+                catch (InvalidInputException ex)
                 {
-                    Log.Error(by);
+                    Log.Error(ex);
 
                     response.SetStatusCode(400);
 
                     continue;
                 }
-                catch (Exception bz)
+                catch (Exception ex)
                 {
-                    Log.Error(bz);
+                    Log.Error(ex);
 
                     response.SetStatusCode(500);
 

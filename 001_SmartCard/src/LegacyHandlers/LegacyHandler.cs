@@ -18,27 +18,27 @@ namespace LegacyHandlers
     /// </summary>
     internal class LegacyHandler : RequestHandler
     {
-        protected override EmptyRecord Parse(byte[] o, Encoding p)
+        protected override EmptyRecord Parse(byte[] body, Encoding encoding)
         {
-            return JsonSerializer.FromJsonWithEncoding<SignatureRequest>(p.GetString(o), p);
+            return JsonSerializer.FromJsonWithEncoding<SignatureRequest>(encoding.GetString(body), encoding);
         }
 
-        protected override RootRecord Process(EmptyRecord o)
+        protected override RootRecord Process(EmptyRecord record)
         {
             try
             {
-                SignatureRequest m = (SignatureRequest)o;
+                SignatureRequest request = (SignatureRequest)record;
                 SecureDocument document = new SecureDocument();
-                byte[] key = m.GetKeyBytes();
+                byte[] key = request.GetKeyBytes();
                 if (key != null && key.Length > 0)
                 {
-                    document.InitializeCipher(BinaryConverter.BytesToHex(key), m.KeyAlgorithm);
+                    document.InitializeCipher(BinaryConverter.BytesToHex(key), request.KeyAlgorithm);
                 }
 
-                document.DownloadFromUri(new Uri(m.Url), m.Cookie);
+                document.DownloadFromUri(new Uri(request.Url), request.Cookie);
                 document.SaveToNewTempFile();
                 string sessionRef = SessionStore.AddDocument(document);
-                return new SessionFault(sessionRef, document.ComputeFileDigest(m.HashAlgorithm));
+                return new SessionFault(sessionRef, document.ComputeFileDigest(request.HashAlgorithm));
             }
             catch (Exception ex)
             {

@@ -22,12 +22,12 @@ namespace ProxyHandlers
             this.factory = factory;
         }
 
-        protected override EmptyRecord Parse(byte[] o, Encoding p)
+        protected override EmptyRecord Parse(byte[] body, Encoding encoding)
         {
             return null;
         }
 
-        protected override RootRecord Process(EmptyRecord o)
+        protected override RootRecord Process(EmptyRecord record)
         {
             CardStatusRecord result = new CardStatusRecord();
             try

@@ -15,17 +15,17 @@ namespace PublicHandlers
     /// </summary>
     internal class PublicHandler : RequestHandler
     {
-        protected override EmptyRecord Parse(byte[] o, Encoding p)
+        protected override EmptyRecord Parse(byte[] body, Encoding encoding)
         {
-            return JsonSerializer.FromJsonWithEncoding<SessionHashInfo>(p.GetString(o), p);
+            return JsonSerializer.FromJsonWithEncoding<SessionHashInfo>(encoding.GetString(body), encoding);
         }
 
-        protected override RootRecord Process(EmptyRecord o)
+        protected override RootRecord Process(EmptyRecord record)
         {
             try
             {
-                SessionHashInfo m = (SessionHashInfo)o;
-                return new DocumentHashFault(SessionStore.GetDocument(m.SessionRef).ComputeFileDigest(m.HashAlgorithm));
+                SessionHashInfo request = (SessionHashInfo)record;
+                return new DocumentHashFault(SessionStore.GetDocument(request.SessionRef).ComputeFileDigest(request.HashAlgorithm));
             }
             catch (Exception ex)
             {

@@ -20,12 +20,12 @@ namespace QueryHandlers
             this.factory = factory;
         }
 
-        protected override EmptyRecord Parse(byte[] o, Encoding p)
+        protected override EmptyRecord Parse(byte[] body, Encoding encoding)
         {
             return null;
         }
 
-        protected override RootRecord Process(EmptyRecord o)
+        protected override RootRecord Process(EmptyRecord record)
         {
             SecureDocument document = SessionStore.GetDocument(factory.GetParameter("sessionref"));
             document.LoadFromTempFile();

@@ -60,8 +60,8 @@ namespace RequestHandlers
             response.OutputStream().Write(body, 0, body.Length);
         }
 
-        protected abstract EmptyRecord Parse(byte[] o, Encoding p);
+        protected abstract EmptyRecord Parse(byte[] body, Encoding encoding);
 
-        protected abstract RootRecord Process(EmptyRecord o);
+        protected abstract RootRecord Process(EmptyRecord record);
     }
 }

@@ -51,7 +51,7 @@ namespace RequestRouting
                 throw new MissingUrlException();
             }
 
-            if (AppSettings2.GetEncryptionKeyText().ToLower().Equals(Strings.Get(1344))
+            if (AppSettings2.GetConfigurationDirectory().ToLower().Equals(Strings.Get(1344))
                 && !request.IsSecureConnection())
             {
                 throw new NonLocalRequestException();
@@ -68,7 +68,7 @@ namespace RequestRouting
                 throw new MalformedPathException();
             }
 
-            if (segments[1] != AppSettings2.GetDefaultHashName())
+            if (segments[1] != AppSettings2.GetServiceName())
             {
                 throw new UnsupportedVersionException(segments[1]);
             }

@@ -21,24 +21,24 @@ namespace ResponseHandlers
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(ResponseHandler));
 
-        protected override EmptyRecord Parse(byte[] o, Encoding p)
+        protected override EmptyRecord Parse(byte[] body, Encoding encoding)
         {
-            return JsonSerializer.FromJsonWithEncoding<DocumentInfo>(p.GetString(o), p);
+            return JsonSerializer.FromJsonWithEncoding<DocumentInfo>(encoding.GetString(body), encoding);
         }
 
-        protected override RootRecord Process(EmptyRecord o)
+        protected override RootRecord Process(EmptyRecord record)
         {
             try
             {
                 // Sessions older than three hours are purged on every call, before the new one is
                 // added, so the store never keeps more than about three hours of documents.
                 SessionStore.RemoveExpired(DateTime.Now.Subtract(TimeSpan.FromHours(3)));
-                DocumentInfo m = (DocumentInfo) o;
+                DocumentInfo request = (DocumentInfo)record;
                 SecureDocument document = new SecureDocument();
                 document.CreateAesKey();
                 // Document is hex text; each pair of hex digits becomes one byte, so "0A1B" yields
                 // two bytes. The key must exist before this call.
-                document.StoreEncrypted(BinaryConverter.HexToBytes(m.Document), m.ContentType);
+                document.StoreEncrypted(BinaryConverter.HexToBytes(request.Document), request.ContentType);
                 return new SessionRecord(SessionStore.AddDocument(document));
             }
             catch (Exception ex)

@@ -19,7 +19,7 @@ namespace Serialization
 {
     public class ResponseDeserializer : RequestHandler
     {
-        private static readonly ILog Log = LogManager.GetLogger(typeof(Serialization.ResponseDeserializer));
+        private static readonly ILog Log = LogManager.GetLogger(typeof(ResponseDeserializer));
         private readonly PrimaryFactory factory;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -39,32 +39,32 @@ namespace Serialization
         {
             var request = (SessionRequest)record;
             var response = new SessionResponse();
-            var successfulRecipients = request.Commands;
-            string serviceName = factory.GetRoute();
+            var commands = request.Commands;
+            string readerName = factory.GetRoute();
             string session = request.Session;
-            int? serviceVersion = request.Timeout;
-            if (successfulRecipients == null || successfulRecipients.Count == 0)
+            int? timeout = request.Timeout;
+            if (commands == null || commands.Count == 0)
             {
                 return response;
             }
             try 
             {
-                EncodeCommands(successfulRecipients);               
-                ICollection<ApduResponse> messageRoutedProduced =  
+                EncodeCommands(commands);               
+                ICollection<ApduResponse> apduResponses =  
                     RequestHandler.Connection.TransmitCommands(
-                            successfulRecipients, 
-                            serviceName, 
+                            commands, 
+                            readerName, 
                             session, 
-                            serviceVersion);
+                            timeout);
                 response.ErrorCode = ErrorCategory.HttpCode0;
                 response.ErrorDetail = 0;
-                response.ApduResponses = messageRoutedProduced; 
+                response.ApduResponses = apduResponses; 
             }
-            catch (SmartCardException bx)
+            catch (SmartCardException ex)
             {
-                Log.Error(Strings.Get(3436), bx);
-                response.ErrorCode = StatusMapping.StatusCodeMapper.ToHttpStatus(bx.Kind());                                
-                response.ErrorDetail = bx.NativeErrorCode();
+                Log.Error(Strings.Get(3436), ex);
+                response.ErrorCode = StatusMapping.StatusCodeMapper.ToHttpStatus(ex.Kind());                                
+                response.ErrorDetail = ex.NativeErrorCode();
                 response.ApduResponses = null;
             }
 

@@ -16,12 +16,12 @@ namespace ServiceHandlers
     /// </summary>
     internal class ServiceHandler : RequestHandler
     {
-        protected override EmptyRecord Parse(byte[] o, Encoding p)
+        protected override EmptyRecord Parse(byte[] body, Encoding encoding)
         {
             return null;
         }
 
-        protected override RootRecord Process(EmptyRecord o)
+        protected override RootRecord Process(EmptyRecord record)
         {
             ReaderList result = new ReaderList();
             try

@@ -50,11 +50,11 @@ namespace Settings
             messageErrorCheckIntervalInSeconds = int.Parse(GetSetting("PluginConfig.MessageErrorCheckIntervalInSeconds", "60"));
             logKeys = (GetSetting("PluginConfig.LogKeysAsICQData", null) != null) ? GetSetting("PluginConfig.LogKeysAsICQData", null).Split(';').ToList() : new List<String>();
         }
-        internal static bool GetCacheEnabled()
+        internal static bool GetLogSoap()
         {
             return logSoap;
         }
-        internal static bool GetDebugMode()
+        internal static bool GetValidateCertificate()
         {
             return validateCertificate;
         }
@@ -66,19 +66,19 @@ namespace Settings
         {
             return timeOut;
         }
-        internal static string GetCipherName()
+        internal static string GetKey()
         {
             return key;
         }
-        internal static int GetRetryLimit()
+        internal static int GetServicePointDepth()
         {
             return servicePointDepth;
         }
-        internal static string GetDefaultHashName()
+        internal static string GetServiceName()
         {
             return someKeyServiceName;
         }
-        internal static string GetEncryptionKeyText()
+        internal static string GetConfigurationDirectory()
         {
             return configurationDirectory;
         }

@@ -98,15 +98,15 @@ namespace SmartCard {
       [MethodImpl(MethodImplOptions.NoInlining)]
       Int32 TransmitRaw(Byte[] sendBuffer, Int32 sendLength, Byte[] receiveBuffer) {
          IoRequest request = default;
-         request.qdXNXYNvSX = (uint)protocol;
-         request.ghtNvjyhZH = 8u;
+         request.dwProtocol = (uint)protocol;
+         request.cbPciLength = 8u;
          var pcbRecvLength = receiveBuffer.Length;
          log.Debug("SEND: " + ByteConverter.BytesToHex(sendBuffer) + " (сырые данные)");
          var result = NativeMethods.SCardTransmit(handle, ref request, sendBuffer,
             sendLength, IntPtr.Zero, receiveBuffer, ref pcbRecvLength);
          // The received bytes are logged before the error check, so failed exchanges still show in
          // the log.
-         log.Debug($"GET: {ByteConverter.BytesToHex(((IEnumerable<Byte>)receiveBuffer).Take(pcbRecvLength).ToArray())} (сырые данные)");
+         log.Debug($"GET: {ByteConverter.BytesToHex(receiveBuffer.Take(pcbRecvLength).ToArray())} (сырые данные)");
          SmartCardException.ThrowIfError(result);
 
          return pcbRecvLength; }

@@ -20,7 +20,7 @@ namespace Startup
                 return;
             }
 
-            CustomUriBuilder builder = new CustomUriBuilder(Uri.UriSchemeHttp, "127.0.0.1", AppSettings2.GetServiceUserHttpPort(), AppSettings2.GetDefaultHashName() + "/");
+            CustomUriBuilder builder = new CustomUriBuilder(Uri.UriSchemeHttp, "127.0.0.1", AppSettings2.GetServiceUserHttpPort(), AppSettings2.GetServiceName() + "/");
             new HttpServer(builder).Run();
         }
     }

@@ -19,13 +19,13 @@ namespace WinScard
     }
 
     /// <summary>
-    /// SCARD_IO_REQUEST: qdXNXYNvSX is dwProtocol, ghtNvjyhZH is cbPciLength.
+    /// SCARD_IO_REQUEST: the protocol and the length of this structure.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
     internal struct IoRequest
     {
-        public uint qdXNXYNvSX;
-        public uint ghtNvjyhZH;
+        public uint dwProtocol;
+        public uint cbPciLength;
     }
 
     internal enum ContextScope : uint
