@@ -20,8 +20,8 @@ namespace AppSettings.Tests
             string outside = Path.GetTempFileName();
             new AssemblyVerifier(outside, AssemblyVerifier.VerifyMode.None, "CN=x").Verify();
             new AssemblyVerifier(Path.Combine(runtimeFolder, "any"), AssemblyVerifier.VerifyMode.Directory, "CN=x").Verify();
-            Assert.Throws<JnoAMj93o1pjA7sgjB.lQrZMMdQfDggHK6YZy>(() => new AssemblyVerifier(outside, AssemblyVerifier.VerifyMode.Directory, "CN=x").Verify());
-            Assert.Throws<JnoAMj93o1pjA7sgjB.lQrZMMdQfDggHK6YZy>(() => new AssemblyVerifier(Path.Combine(runtimeFolder, "sub", "any"), AssemblyVerifier.VerifyMode.Directory, "CN=x").Verify());
+            Assert.Throws<AssemblyVerificationException>(() => new AssemblyVerifier(outside, AssemblyVerifier.VerifyMode.Directory, "CN=x").Verify());
+            Assert.Throws<AssemblyVerificationException>(() => new AssemblyVerifier(Path.Combine(runtimeFolder, "sub", "any"), AssemblyVerifier.VerifyMode.Directory, "CN=x").Verify());
             // An unsigned file has no signer certificate (Mono hands back an empty one, which the
             // verifier's X509Certificate2 refuses, where .NET Framework throws while reading it).
             Assert.ThrowsAny<Exception>(() => new AssemblyVerifier(outside, AssemblyVerifier.VerifyMode.Signature, "CN=x").Verify());
@@ -43,8 +43,8 @@ namespace AppSettings.Tests
                 Assert.Equal(0, shell.ExitCode);
             }
             Assert.IsType<DllNotFoundException>(Record.Exception(() => new AssemblyVerifier(signed, AssemblyVerifier.VerifyMode.Signature, "CN=127.0.0.1").Verify()));
-            Assert.Throws<JnoAMj93o1pjA7sgjB.lQrZMMdQfDggHK6YZy>(() => new AssemblyVerifier(signed, AssemblyVerifier.VerifyMode.Signature, "CN=127.0.0").Verify());
-            Assert.Throws<JnoAMj93o1pjA7sgjB.lQrZMMdQfDggHK6YZy>(() => new AssemblyVerifier(signed, AssemblyVerifier.VerifyMode.Signature, "CN=other").Verify());
+            Assert.Throws<AssemblyVerificationException>(() => new AssemblyVerifier(signed, AssemblyVerifier.VerifyMode.Signature, "CN=127.0.0").Verify());
+            Assert.Throws<AssemblyVerificationException>(() => new AssemblyVerifier(signed, AssemblyVerifier.VerifyMode.Signature, "CN=other").Verify());
             foreach (string file in Directory.GetFiles(Path.GetDirectoryName(outside), Path.GetFileName(outside) + "*"))
             {
                 File.Delete(file);

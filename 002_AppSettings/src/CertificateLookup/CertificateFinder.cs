@@ -15,7 +15,7 @@ namespace CertificateLookup
             X509Certificate2Collection certificates = store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, true);
             if (certificates == null || certificates.Count == 0)
             {
-                throw new ON8ExLX2Se4PXplJOn.ViKZH4MFidBw1xLasG();
+                throw new CertificateNotFoundException();
             }
 
             // If several certificates match, the first one is returned.

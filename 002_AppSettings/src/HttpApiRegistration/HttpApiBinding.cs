@@ -7,7 +7,6 @@ using System.Configuration;
 using System.Security.Cryptography.X509Certificates;
 using AppSettings;
 using CertificateLookup;
-using DqCba8BSIbCAcBM4C35;
 using HttpServiceConfig;
 using StringLookup;
 

@@ -433,7 +433,7 @@ namespace UrlZoneSecurity
 
     public static URLZONE GetZone(string url) {
       // A new security manager instance is created per call and released in finally.
-      var manager = (XHlDkQ7prNyPjnFG9H.XottyYLntdyRVhhqOj)Activator.CreateInstance(Type.GetTypeFromCLSID(SecurityManagerClsid));
+      var manager = (IInternetSecurityManager)Activator.CreateInstance(Type.GetTypeFromCLSID(SecurityManagerClsid));
 
       try {
         uint zone = 0;
@@ -462,7 +462,7 @@ namespace UrlZoneSecurity
     }
 
     private static void SetZoneMapping(string url, URLZONE zone, uint flags) {
-      var manager = (XHlDkQ7prNyPjnFG9H.XottyYLntdyRVhhqOj)Activator.CreateInstance(Type.GetTypeFromCLSID(SecurityManagerClsid));
+      var manager = (IInternetSecurityManager)Activator.CreateInstance(Type.GetTypeFromCLSID(SecurityManagerClsid));
       
       try {
         // Every mapping is written with bit 0x100 set, which GetZone strips again; keep the two

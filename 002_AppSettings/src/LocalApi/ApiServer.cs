@@ -5,7 +5,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 using AppSettings;
-using DqCba8BSIbCAcBM4C35;
 using ApiContracts;
 using HttpApiRegistration;
 using JsonSerialization;

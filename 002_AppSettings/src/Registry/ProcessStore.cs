@@ -13,9 +13,9 @@ namespace Registry
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(ProcessStore));
 
-        private readonly DqCba8BSIbCAcBM4C35.IHttpApiBinding m_listener;
+        private readonly HttpApiRegistration.IHttpApiBinding m_listener;
 
-        public ProcessStore(DqCba8BSIbCAcBM4C35.IHttpApiBinding listener)
+        public ProcessStore(HttpApiRegistration.IHttpApiBinding listener)
         {
             m_listener = listener;
         }

@@ -57,7 +57,7 @@ namespace Verification
                     // subfolder.
                     if (!s_baseDirectory.ToLower().Equals(Path.GetDirectoryName(m_path)))
                     {
-                        throw new JnoAMj93o1pjA7sgjB.lQrZMMdQfDggHK6YZy(StringLookup.ResourceStrings.GetString2(468) + m_path + StringLookup.ResourceStrings.GetString2(542));
+                        throw new AssemblyVerificationException(StringLookup.ResourceStrings.GetString2(468) + m_path + StringLookup.ResourceStrings.GetString2(542));
                     }
 
                     return;
@@ -95,14 +95,14 @@ namespace Verification
             }
             catch (Exception ex)
             {
-                throw new JnoAMj93o1pjA7sgjB.lQrZMMdQfDggHK6YZy(StringLookup.ResourceStrings.GetString2(548) + m_path, ex);
+                throw new AssemblyVerificationException(StringLookup.ResourceStrings.GetString2(548) + m_path, ex);
             }
 
             X509Certificate2 certificate2 = new X509Certificate2(certificate);
             // The whole subject, as a parsed name, has to be the signer's.
             if (!certificate2.SubjectName.Name.Equals(new X500DistinguishedName(m_signer).Name))
             {
-                throw new JnoAMj93o1pjA7sgjB.lQrZMMdQfDggHK6YZy(StringLookup.ResourceStrings.GetString2(622) + certificate2.Subject + StringLookup.ResourceStrings.GetString2(542));
+                throw new AssemblyVerificationException(StringLookup.ResourceStrings.GetString2(622) + certificate2.Subject + StringLookup.ResourceStrings.GetString2(542));
             }
 
             // A thumbprint that already passed skips the chain check.
@@ -123,7 +123,7 @@ namespace Verification
             if (!chain.Build(certificate2))
             {
                 // Only the first chain status is reported, even if there are several.
-                throw new JnoAMj93o1pjA7sgjB.lQrZMMdQfDggHK6YZy(StringLookup.ResourceStrings.GetString2(702) + chain.ChainStatus[0].StatusInformation);
+                throw new AssemblyVerificationException(StringLookup.ResourceStrings.GetString2(702) + chain.ChainStatus[0].StatusInformation);
             }
 
             s_trustedThumbprints.Add(certificate2.Thumbprint);
@@ -133,10 +133,10 @@ namespace Verification
         {
             VerifyCertificate(onlineRevocation);
             // The signature check must return 0; any other value is reported in the error.
-            uint result = CHA8bBRhYWKMZtQLY3.DrrR11n0Qh4eJm9AEG.yd1B53ajGN(m_path);
+            uint result = WinTrust.VerifyFile(m_path);
             if (result != 0)
             {
-                throw new JnoAMj93o1pjA7sgjB.lQrZMMdQfDggHK6YZy(string.Format(StringLookup.ResourceStrings.GetString2(808), m_path, result));
+                throw new AssemblyVerificationException(string.Format(StringLookup.ResourceStrings.GetString2(808), m_path, result));
             }
         }
 

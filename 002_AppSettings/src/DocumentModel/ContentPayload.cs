@@ -1,7 +1,7 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 
-namespace xqlLAEO2Ls1i21ASFku
+namespace DocumentModel
 {
     /// <summary>
     /// Data contract holding binary content and its content type, serialized as "content" and

@@ -1,16 +1,16 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace CHA8bBRhYWKMZtQLY3
+namespace Verification
 {
 	/// <summary>
 	/// Authenticode check of a file through WinVerifyTrust; 0 means the signature is trusted.
 	/// </summary>
-	internal static class DrrR11n0Qh4eJm9AEG
+	internal static class WinTrust
 	{
 		private static readonly Guid GenericVerifyV2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
 
-		internal static uint yd1B53ajGN(string path)
+		internal static uint VerifyFile(string path)
 		{
 			IntPtr fileInfo = IntPtr.Zero;
 			try

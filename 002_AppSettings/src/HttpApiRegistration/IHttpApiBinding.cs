@@ -1,4 +1,4 @@
-namespace DqCba8BSIbCAcBM4C35
+namespace HttpApiRegistration
 {
 	/// <summary>
 	/// Reserves a port with its SSL binding and URL reservation for a client, and releases them.

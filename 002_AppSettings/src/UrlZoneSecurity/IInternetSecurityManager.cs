@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace XHlDkQ7prNyPjnFG9H
+namespace UrlZoneSecurity
 {
 	/// <summary>
 	/// The COM interface IInternetSecurityManager, its methods in vtable order.
@@ -9,7 +9,7 @@ namespace XHlDkQ7prNyPjnFG9H
 	[ComImport]
 	[Guid("79eac9ee-baf9-11ce-8c82-00aa004ba90b")]
 	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-	public interface XottyYLntdyRVhhqOj
+	public interface IInternetSecurityManager
 	{
 		[PreserveSig]
 		int SetSecuritySite(IntPtr pSite);
