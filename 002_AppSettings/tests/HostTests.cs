@@ -34,7 +34,8 @@ namespace AppSettings.Tests
 
         private static int Preflight(string scheme = "https")
         {
-            using (HttpClient client = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => true }))
+            // A short timeout: a plain HTTP request to a TLS listener is never answered.
+            using (HttpClient client = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => true }) { Timeout = TimeSpan.FromSeconds(5) })
             {
                 try
                 {
@@ -66,10 +67,21 @@ namespace AppSettings.Tests
             // ReadKey wants a terminal: script gives the console mode one and passes the keys on.
             using (Process service = Process.Start(new ProcessStartInfo("script", "-qfec \"mono AppSettings.exe 270\" /dev/null") { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true }))
             {
-                Assert.True(WaitFor(() => Preflight(scheme) == status));
-                service.StandardInput.Write("xq");
-                service.StandardInput.Flush();
-                Assert.True(service.WaitForExit(10000));
+                try
+                {
+                    Assert.True(WaitFor(() => Preflight(scheme) == status));
+                    service.StandardInput.Write("xq");
+                    service.StandardInput.Flush();
+                    Assert.True(service.WaitForExit(10000));
+                }
+                finally
+                {
+                    // A failed case must not leave its listener on the port for the next one.
+                    if (!service.HasExited)
+                    {
+                        service.Kill();
+                    }
+                }
             }
         }
 
