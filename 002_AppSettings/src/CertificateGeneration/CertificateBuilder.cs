@@ -22,22 +22,22 @@ namespace CertificateGeneration
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static byte[] ToFixedLengthBytes(BigInteger value, int length)
 		{
-			// Bouncy Castle yields a minimal unsigned big-endian array, so leading zero bytes are
+			// Bouncy Castle yields a minimal unsigned big-endian bytes, so leading zero bytes are
 			// dropped and must be restored by left-padding.
-			byte[] array = value.ToByteArrayUnsigned();
-			if (array.Length == length)
+			byte[] bytes = value.ToByteArrayUnsigned();
+			if (bytes.Length == length)
 			{
-				return array;
+				return bytes;
 			}
-			if (array.Length > length)
+			if (bytes.Length > length)
 			{
 				throw new ArgumentException(StringLookup.ResourceStrings.GetString2(3722), StringLookup.ResourceStrings.GetString2(3774));
 			}
-			byte[] array2 = new byte[length];
+			byte[] padded = new byte[length];
 			// Right-aligns the value: a 255-byte D for a 256-byte modulus is copied to offset 1,
 			// leaving byte 0 as zero.
-			Array.Copy(array, 0, array2, length - array.Length, array.Length);
-			return array2;
+			Array.Copy(bytes, 0, padded, length - bytes.Length, bytes.Length);
+			return padded;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -49,11 +49,11 @@ namespace CertificateGeneration
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public X509Certificate2 BuildCertificate(CertificateSpec.CertificateRequest request, bool skipStores)
 		{
-			AsymmetricCipherKeyPair asymmetricCipherKeyPair = GenerateKeyPair(request.KeySize);
+			AsymmetricCipherKeyPair keyPair = GenerateKeyPair(request.KeySize);
 			// The key is persisted in the machine key store before the certificate exists, so it
 			// stays even when skipStores returns early without adding anything.
-			RSACryptoServiceProvider rSACryptoServiceProvider = CreatePersistedKey((RsaPrivateCrtKeyParameters)asymmetricCipherKeyPair.Private);
-			X509Certificate2 x509Certificate = GenerateCertificate(request, asymmetricCipherKeyPair);
+			RSACryptoServiceProvider rsaProvider = CreatePersistedKey((RsaPrivateCrtKeyParameters)keyPair.Private);
+			X509Certificate2 x509Certificate = GenerateCertificate(request, keyPair);
 			if (request.FriendlyName != null)
 			{
 				x509Certificate.FriendlyName = request.FriendlyName;
@@ -64,7 +64,7 @@ namespace CertificateGeneration
 			}
 			// The store copy in My needs the private key so the endpoint can serve HTTPS with it;
 			// the key is attached only for this add.
-			x509Certificate.PrivateKey = rSACryptoServiceProvider;
+			x509Certificate.PrivateKey = rsaProvider;
 			AddToStore(StoreName.My, x509Certificate);
 			// Detached before adding to Root so the trusted-root copy carries only the public
 			// certificate.
@@ -81,53 +81,53 @@ namespace CertificateGeneration
 			// the exception.
 			x509Store.Open(OpenFlags.ReadWrite | OpenFlags.MaxAllowed | OpenFlags.OpenExistingOnly);
 			X509Certificate2Collection certificates = x509Store.Certificates;
-			X509Certificate2Collection x509Certificate2Collection = new X509Certificate2Collection();
+			X509Certificate2Collection matches = new X509Certificate2Collection();
 			X509Certificate2Enumerator enumerator = certificates.GetEnumerator();
 			while (enumerator.MoveNext())
 			{
-				X509Certificate2 current2 = enumerator.Current;
+				X509Certificate2 certificate = enumerator.Current;
 				// Subjects are compared as parsed names, so differences in spacing or attribute
 				// formatting still match; a subject that fails to parse counts as no match.
-				if (SubjectsMatch(subject, current2.Subject))
+				if (SubjectsMatch(subject, certificate.Subject))
 				{
-					x509Certificate2Collection.Add(current2);
+					matches.Add(certificate);
 				}
 			}
 			// Matches are gathered first and removed in a second pass so the store is not changed
 			// while its own collection is being enumerated.
-			enumerator = x509Certificate2Collection.GetEnumerator();
+			enumerator = matches.GetEnumerator();
 			while (enumerator.MoveNext())
 			{
-				X509Certificate2 current3 = enumerator.Current;
-				if (current3.HasPrivateKey)
+				X509Certificate2 certificate = enumerator.Current;
+				if (certificate.HasPrivateKey)
 				{
 					// The cast assumes a CSP-backed RSA key, which is what CreatePersistedKey
 					// produces; another key type would throw here.
-					RSACryptoServiceProvider rSACryptoServiceProvider = (RSACryptoServiceProvider)current3.PrivateKey;
+					RSACryptoServiceProvider rsaProvider = (RSACryptoServiceProvider)certificate.PrivateKey;
 					// Turning off persistence before Clear deletes the key container, so no
 					// orphaned machine key is left after the certificate is removed.
-					rSACryptoServiceProvider.PersistKeyInCsp = false;
-					rSACryptoServiceProvider.Clear();
+					rsaProvider.PersistKeyInCsp = false;
+					rsaProvider.Clear();
 				}
-				x509Store.Remove(current3);
+				x509Store.Remove(certificate);
 			}
 			x509Store.Close();
 			// Returns how many certificates matched and were removed; zero when nothing matched.
-			return x509Certificate2Collection.Count;
+			return matches.Count;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static RSAParameters ToRsaParameters(RsaPrivateCrtKeyParameters key)
 		{
 			RSAParameters result = default(RSAParameters);
-			result.Modulus = ((RsaKeyParameters)key).Modulus.ToByteArrayUnsigned();
+			result.Modulus = key.Modulus.ToByteArrayUnsigned();
 			result.Exponent = key.PublicExponent.ToByteArrayUnsigned();
 			result.P = key.P.ToByteArrayUnsigned();
 			result.Q = key.Q.ToByteArrayUnsigned();
 			// RSAParameters import requires D to match the modulus length and DP, DQ and InverseQ
 			// to match the length of P or Q; a value with leading zero bytes would otherwise be
 			// too short and the import fails.
-			result.D = ToFixedLengthBytes(((RsaKeyParameters)key).Exponent, result.Modulus.Length);
+			result.D = ToFixedLengthBytes(key.Exponent, result.Modulus.Length);
 			result.DP = ToFixedLengthBytes(key.DP, result.P.Length);
 			result.DQ = ToFixedLengthBytes(key.DQ, result.Q.Length);
 			result.InverseQ = ToFixedLengthBytes(key.QInv, result.Q.Length);
@@ -139,9 +139,9 @@ namespace CertificateGeneration
 		{
 			try
 			{
-				X509Name x509Name = new X509Name(expected);
-				X509Name x509Name2 = new X509Name(actual);
-				return x509Name.Equivalent(x509Name2);
+				X509Name expectedName = new X509Name(expected);
+				X509Name actualName = new X509Name(actual);
+				return expectedName.Equivalent(actualName);
 			}
 			catch (Exception)
 			{
@@ -152,12 +152,12 @@ namespace CertificateGeneration
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private BigInteger CreateSerialNumber(int length)
 		{
-			byte[] array = new byte[length];
-			new SecureRandom().NextBytes(array);
+			byte[] bytes = new byte[length];
+			new SecureRandom().NextBytes(bytes);
 			// Clearing the top bit keeps the signed BigInteger positive, as a certificate serial
 			// number must be; 16 bytes give at most 127 random bits.
-			array[0] &= 127;
-			return new BigInteger(array);
+			bytes[0] &= 127;
+			return new BigInteger(bytes);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -179,7 +179,7 @@ namespace CertificateGeneration
 			x509V3CertificateGenerator.SetSignatureAlgorithm(StringLookup.ResourceStrings.GetString2(3786));
 			x509V3CertificateGenerator.SetNotBefore(request.NotBefore);
 			x509V3CertificateGenerator.SetNotAfter(request.NotAfter);
-			KeyPurposeID[] extendedKeyUsage = new KeyPurposeID[2]
+			KeyPurposeID[] extendedKeyUsage =
 			{
 				KeyPurposeID.IdKPClientAuth,
 				KeyPurposeID.IdKPServerAuth
@@ -192,9 +192,8 @@ namespace CertificateGeneration
 				x509V3CertificateGenerator.AddExtension(X509Extensions.SubjectAlternativeName, critical: false, instance);
 			}
 			x509V3CertificateGenerator.AddExtension(X509Extensions.ExtendedKeyUsage, critical: false, new ExtendedKeyUsage(extendedKeyUsage));
-			// 160 sets the digitalSignature and keyEncipherment bits, which TLS server use of an
-			// RSA key requires.
-			x509V3CertificateGenerator.AddExtension(X509Extensions.KeyUsage, critical: true, new KeyUsage(160));
+			// TLS server use of an RSA key requires the digitalSignature and keyEncipherment bits.
+			x509V3CertificateGenerator.AddExtension(X509Extensions.KeyUsage, critical: true, new KeyUsage(KeyUsage.DigitalSignature | KeyUsage.KeyEncipherment));
 			// Marked as a non-CA end-entity certificate even though it is also placed in the Root
 			// store.
 			x509V3CertificateGenerator.AddExtension(X509Extensions.BasicConstraints, critical: true, new BasicConstraints(cA: false));
@@ -217,26 +216,26 @@ namespace CertificateGeneration
 			{
 				Flags = CspProviderFlags.UseMachineKeyStore,
 				KeyContainerName = Guid.NewGuid().ToString(),
-				KeyNumber = 1,
+				KeyNumber = (int)KeyNumber.Exchange,
 				CryptoKeySecurity = new CryptoKeySecurity()
 			};
-			RSACryptoServiceProvider rSACryptoServiceProvider = new RSACryptoServiceProvider(cspParameters);
+			RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(cspParameters);
 			RSAParameters parameters = ToRsaParameters(key);
 			// Must be set before ImportParameters so the imported key is written to the named
 			// container instead of a temporary one.
-			rSACryptoServiceProvider.PersistKeyInCsp = true;
-			rSACryptoServiceProvider.ImportParameters(parameters);
+			rsaProvider.PersistKeyInCsp = true;
+			rsaProvider.ImportParameters(parameters);
 			// Reopens the same container with UseExistingKey so the returned provider refers to
 			// the stored key, not a new one.
-			CspParameters parameters2 = new CspParameters(rSACryptoServiceProvider.CspKeyContainerInfo.ProviderType, rSACryptoServiceProvider.CspKeyContainerInfo.ProviderName, rSACryptoServiceProvider.CspKeyContainerInfo.KeyContainerName)
+			CspParameters existingKeyParameters = new CspParameters(rsaProvider.CspKeyContainerInfo.ProviderType, rsaProvider.CspKeyContainerInfo.ProviderName, rsaProvider.CspKeyContainerInfo.KeyContainerName)
 			{
 				Flags = (CspProviderFlags.UseMachineKeyStore | CspProviderFlags.UseExistingKey),
-				CryptoKeySecurity = rSACryptoServiceProvider.CspKeyContainerInfo.CryptoKeySecurity
+				CryptoKeySecurity = rsaProvider.CspKeyContainerInfo.CryptoKeySecurity
 			};
 			// Grants built-in Users read access to the machine key, letting a service running
 			// under a non-admin account use it for TLS.
-			parameters2.CryptoKeySecurity.AddAccessRule(new CryptoKeyAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), CryptoKeyRights.GenericRead, AccessControlType.Allow));
-			return new RSACryptoServiceProvider(parameters2)
+			existingKeyParameters.CryptoKeySecurity.AddAccessRule(new CryptoKeyAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), CryptoKeyRights.GenericRead, AccessControlType.Allow));
+			return new RSACryptoServiceProvider(existingKeyParameters)
 			{
 				PersistKeyInCsp = true
 			};

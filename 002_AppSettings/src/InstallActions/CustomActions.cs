@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using HttpServiceConfig;
 using CertificateGeneration;
 using Microsoft.Deployment.WindowsInstaller;
+using Org.BouncyCastle.Asn1.X509;
 
 namespace InstallActions
 {
@@ -26,14 +27,13 @@ namespace InstallActions
 		private static readonly string UrlAclAccount = StringLookup.ResourceStrings.GetString2(4614);
 
 		/// <summary>
-		/// Tag 7 is an IP address entry and tag 2 a DNS name entry, so the host is covered both as
-		/// IP and as name.
+		/// The host is covered both as an IP address entry and as a DNS name entry.
 		/// </summary>
-		private static readonly Org.BouncyCastle.Asn1.X509.GeneralName[] SubjectAlternativeNames = new Org.BouncyCastle.Asn1.X509.GeneralName[3]
+		private static readonly GeneralName[] SubjectAlternativeNames =
 		{
-			new Org.BouncyCastle.Asn1.X509.GeneralName(7, StringLookup.ResourceStrings.GetString2(2648)),
-			new Org.BouncyCastle.Asn1.X509.GeneralName(2, StringLookup.ResourceStrings.GetString2(2648)),
-			new Org.BouncyCastle.Asn1.X509.GeneralName(2, StringLookup.ResourceStrings.GetString2(4642))
+			new GeneralName(GeneralName.IPAddress, StringLookup.ResourceStrings.GetString2(2648)),
+			new GeneralName(GeneralName.DnsName, StringLookup.ResourceStrings.GetString2(2648)),
+			new GeneralName(GeneralName.DnsName, StringLookup.ResourceStrings.GetString2(4642))
 		};
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -45,7 +45,7 @@ namespace InstallActions
 				session.Log(StringLookup.ResourceStrings.GetString2(3898));
 				// The folder from CustomActionData is joined by plain concatenation, so it has to
 				// end with a path separator.
-				string text = session.CustomActionData[StringLookup.ResourceStrings.GetString2(3952)] + CertificateFileName;
+				string fileName = session.CustomActionData[StringLookup.ResourceStrings.GetString2(3952)] + CertificateFileName;
 				CertificateBuilder certificateBuilder = new CertificateBuilder();
 				CertificateSpec.CertificateRequest certificateRequest = new CertificateSpec.CertificateRequest();
 				certificateRequest.IsExportable = false;
@@ -55,12 +55,11 @@ namespace InstallActions
 				certificateRequest.NotBefore = DateTime.Now.AddDays(-1.0);
 				certificateRequest.NotAfter = DateTime.Now.AddYears(10);
 				certificateRequest.FriendlyName = CertificateFriendlyName;
-				CertificateSpec.CertificateRequest request = certificateRequest;
-				request.AddSubjectAlternativeNames(SubjectAlternativeNames);
+				certificateRequest.AddSubjectAlternativeNames(SubjectAlternativeNames);
 				// This also adds the certificate to the machine My and Root stores; if a later
 				// step fails, those entries stay until uninstall.
-				X509Certificate2 x509Certificate = certificateBuilder.CreateCertificate(request);
-				FileStream fileStream = new FileStream(text, FileMode.Create);
+				X509Certificate2 x509Certificate = certificateBuilder.CreateCertificate(certificateRequest);
+				FileStream fileStream = new FileStream(fileName, FileMode.Create);
 				byte[] rawCertData = x509Certificate.GetRawCertData();
 				fileStream.Write(rawCertData, 0, rawCertData.Length);
 				fileStream.Close();
@@ -70,7 +69,7 @@ namespace InstallActions
 				// The URL reservation for the service account lets the service listen on this
 				// address without administrator rights.
 				HttpServiceConfigurator.ConfigureUrlAcl(ServiceUrl, UrlAclAccount, HttpServerApiConfigurationAction.AddOrUpdate);
-				session.Log(StringLookup.ResourceStrings.GetString2(3970) + text);
+				session.Log(StringLookup.ResourceStrings.GetString2(3970) + fileName);
 			}
 			catch (Exception exception)
 			{
@@ -95,12 +94,9 @@ namespace InstallActions
 				HttpServiceConfigurator.DeleteSslCert(HostName, Port);
 				CertificateBuilder certificateBuilder = new CertificateBuilder();
 				// Only the My count is logged; removals from Root are not counted.
-				int num = certificateBuilder.RemoveCertificatesBySubject(StoreLocation.LocalMachine, StoreName.My, CertificateSubject);
+				int certsRemoved = certificateBuilder.RemoveCertificatesBySubject(StoreLocation.LocalMachine, StoreName.My, CertificateSubject);
 				certificateBuilder.RemoveCertificatesBySubject(StoreLocation.LocalMachine, StoreName.Root, CertificateSubject);
-				session.Log(StringLookup.ResourceStrings.GetString2(4176), new object[1]
-				{
-					num
-				});
+				session.Log(StringLookup.ResourceStrings.GetString2(4176), certsRemoved);
 			}
 			catch (Exception exception)
 			{

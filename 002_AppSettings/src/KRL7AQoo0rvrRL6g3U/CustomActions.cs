@@ -56,14 +56,14 @@ namespace KRL7AQoo0rvrRL6g3U
 			};
 		
 		[CustomAction, MethodImpl(MethodImplOptions.NoInlining)]
-		public static ActionResult WaitForProcessesToClose(Session sessions)
+		public static ActionResult WaitForProcessesToClose(Session session)
 		{
 			try
 			{
-				sessions.Log("Begin CheckForBrowserProcesses");
+				session.Log("Begin CheckForBrowserProcesses");
 				 
 				Record message = new Record
-					{FormatString = string.Format("The following applications are using SCProxy:{0}{1}{0}Press Retry when the applications have been closed.", Environment.NewLine, sessions["BROWSER_APPLICATION_NAMES"])};
+					{FormatString = string.Format("The following applications are using SCProxy:{0}{1}{0}Press Retry when the applications have been closed.", Environment.NewLine, session["BROWSER_APPLICATION_NAMES"])};
 					
 				MessageResult result;
 				// The loop ends when no process named "chrome" is running, or when the user picks
@@ -78,14 +78,14 @@ namespace KRL7AQoo0rvrRL6g3U
 
 					// The Windows Forms button and icon values are cast into the InstallMessage
 					// flags passed to Message.
-					result = sessions.Message(InstallMessage.Warning | (InstallMessage)MessageBoxButtons.RetryCancel | (InstallMessage)MessageBoxIcon.Error, message);
+					result = session.Message(InstallMessage.Warning | (InstallMessage)MessageBoxButtons.RetryCancel | (InstallMessage)MessageBoxIcon.Error, message);
 				} while (result == MessageResult.Retry);
 
-				sessions.Log("End CheckForBrowserProcesses");
+				session.Log("End CheckForBrowserProcesses");
 			}
 			catch (Exception ex)
 			{
-				OperationFailed(sessions, "An error occurred while executing CheckForBrowserProcesses", ex);
+				OperationFailed(session, "An error occurred while executing CheckForBrowserProcesses", ex);
 				return ActionResult.Failure;
 			}
 
@@ -103,7 +103,7 @@ namespace KRL7AQoo0rvrRL6g3U
 				// one. For example, "C:\Certs" gives "C:\Certs\localhost.cert".
 				var fileName = session.CustomActionData["CERTIFICATEDIRECTORY"] + CertificateFileName;
 
-				var certificateStore = new CertificateGeneration.CertificateBuilder();
+				var certificateBuilder = new CertificateGeneration.CertificateBuilder();
 
 				var certificateRequest = new CertificateSpec.CertificateRequest();
 				certificateRequest.Subject = new X500DistinguishedName(LocalhostSubjectName);
@@ -116,7 +116,7 @@ namespace KRL7AQoo0rvrRL6g3U
 				certificateRequest.FriendlyName = ExportableCertificateSubjectName;
 				certificateRequest.AddSubjectAlternativeNames(SubjectAlternativeNames);
 
-				var cert = certificateStore.CreateCertificate(certificateRequest);
+				var cert = certificateBuilder.CreateCertificate(certificateRequest);
 
 				var fileStream = new FileStream(fileName, FileMode.Create);
 				// Only the raw certificate bytes go to the file. The private key is not written.
@@ -181,9 +181,9 @@ namespace KRL7AQoo0rvrRL6g3U
 				// logged.
 				HttpServiceConfigurator.ConfigureUrlAcl(ServiceIpAddressAndPortSubsciptionString, ServiceGuidSubscriptionString, HttpServerApiConfigurationAction.Delete);
 				HttpServiceConfigurator.DeleteSslCert(ServiceIpAddress, ProxyPort);
-				var spc = new CertificateGeneration.CertificateBuilder();
-				var certsRemoved = spc.RemoveCertificatesBySubject(StoreLocation.LocalMachine, StoreName.My, LocalhostSubjectName);
-				spc.RemoveCertificatesBySubject(StoreLocation.LocalMachine, StoreName.Root, LocalhostSubjectName);
+				var certificateBuilder = new CertificateGeneration.CertificateBuilder();
+				var certsRemoved = certificateBuilder.RemoveCertificatesBySubject(StoreLocation.LocalMachine, StoreName.My, LocalhostSubjectName);
+				certificateBuilder.RemoveCertificatesBySubject(StoreLocation.LocalMachine, StoreName.Root, LocalhostSubjectName);
 				session.Log("Removed {0} certificates from Personal store", certsRemoved);
 			}
 			catch (Exception ex)

@@ -77,7 +77,7 @@ namespace LocalApi
 						else
 						{
 							// the client's port number is used to identify the client process
-							int processId = ProcessPortResolver.PortProcessLookup.GetExtendedTcpTable(request.RemoteEndPoint.Port);
+							int processId = ProcessPortResolver.PortProcessLookup.GetProcessIdForPort(request.RemoteEndPoint.Port);
 							// An empty serial means the port owner has no card mapping, which is
 							// rejected with 400.
 							string clientSmartCardSerialNumber = ProcessPortResolver.PortProcessLookup.GetSmartCardSerialNumberForProcessId(processId);

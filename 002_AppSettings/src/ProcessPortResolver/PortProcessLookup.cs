@@ -20,7 +20,7 @@ namespace ProcessPortResolver
 		/// Returns the id of the process that owns the IPv4 TCP endpoint whose local port is the
 		/// given one, or 0 when no endpoint has it.
 		/// </summary>
-		internal static int GetExtendedTcpTable(int port)
+		internal static int GetProcessIdForPort(int port)
 		{
 			int size = 0;
 			uint result = GetExtendedTcpTable(IntPtr.Zero, ref size, false, AfInet, TcpTableOwnerPidAll, 0);

@@ -10,10 +10,10 @@ namespace Win32Helpers {
     internal static void ThrowLastWin32Error() {
         // Read right after the failing call, before any other interop call can overwrite the last
         // error.
-        int ex = Marshal.GetLastWin32Error();
+        int error = Marshal.GetLastWin32Error();
         
-        if (ex != 0) {
-            Marshal.ThrowExceptionForHR(HResultFromWin32(ex));
+        if (error != 0) {
+            Marshal.ThrowExceptionForHR(HResultFromWin32(error));
         }
     }
     
