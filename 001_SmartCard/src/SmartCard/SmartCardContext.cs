@@ -69,7 +69,7 @@ namespace SmartCard
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public dCsmFGcwetx4fEIx871 ConnectReader(string readerName)
+        public CardSession ConnectReader(string readerName)
         {
             Log.Debug(string.Format(OgOCKQHjAOuQPKo3x1W.qG24sjHCR3y3G5xPaFS.jSCwcgOCKQ(5832), readerName));
 
@@ -114,7 +114,7 @@ namespace SmartCard
             ReaderState[] states = CreateReaderStates(readerName);
             // A zero timeout makes this a poll that returns the current state at once.
             PcscException.ThrowOnError(WinScardNative.SCardGetStatusChange(contextHandle, 0, states, (uint)states.Length));
-            uint eventState = states[0].BXbrqWFi6x;
+            uint eventState = states[0].dwEventState;
 
             Log.Debug(string.Format(OgOCKQHjAOuQPKo3x1W.qG24sjHCR3y3G5xPaFS.jSCwcgOCKQ(6046), eventState));
             return eventState;
@@ -130,11 +130,11 @@ namespace SmartCard
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static ReaderState[] CreateReaderStates(string readerName)
         {
-            return new[] {new ReaderState {jAkrdZ4yP3 = readerName}};
+            return new[] {new ReaderState {szReader = readerName}};
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private dCsmFGcwetx4fEIx871 ConnectWhenPresent(string readerName, TimeSpan timeout)
+        private CardSession ConnectWhenPresent(string readerName, TimeSpan timeout)
         {
             WaitForCard(readerName, timeout);
 
@@ -147,7 +147,7 @@ namespace SmartCard
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private dCsmFGcwetx4fEIx871 Connect(
+        private CardSession Connect(
             string readerName,
             ShareMode shareMode,
             Protocol preferredProtocols)
@@ -157,7 +157,7 @@ namespace SmartCard
             {
                 uint activeProtocol;
                 PcscException.ThrowOnError(WinScardNative.SCardConnect(contextHandle, readerName, (uint)shareMode, (uint)preferredProtocols, out cardHandle, out activeProtocol));
-                return new dCsmFGcwetx4fEIx871(cardHandle, (Protocol)activeProtocol);
+                return new CardSession(cardHandle, (Protocol)activeProtocol);
             }
             catch
             {
@@ -179,7 +179,7 @@ namespace SmartCard
             {
                 PcscException.ThrowOnError(WinScardNative.SCardGetStatusChange(contextHandle, 0x0A, states, (uint)states.Length));
 
-                if (IsSet(states[0].BXbrqWFi6x, StatePresent))
+                if (IsSet(states[0].dwEventState, StatePresent))
                 {
                     return;
                 }

@@ -1,25 +1,25 @@
 using System.Runtime.CompilerServices;
-using AcjVXPxd1h1ZegYruZs;
-using fxeDhw00tTFEGchHaf;
+using ProviderBases;
+using RequestHandlers;
 using pbnNGwLbwVxHiC161H;
 
-namespace TH1aL5xOwlteEIMpMdj
+namespace ReaderProfiles
 {
     /// <summary>
     /// All three flags are on, unlike the disabled and mixed profiles.
     /// </summary>
-    public class ReaderProfileEnabled : OcvhwWx9VQGnI5XnktX
+    public class ReaderProfileEnabled : NamedFactoryBase
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ReaderProfileEnabled()
         {
-            eNjcDsXV3b(true);
-            gxacvsr0TD(true);
-            OyBckAbeqf(true);
+            SetIsSecure(true);
+            SetIsCacheable(true);
+            SetIsEnabled(true);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public override sDGphf34aSbsI0R6fP CreateReader()
+        public override RequestHandler CreateHandler()
         {
             return new vCwHgLooRD4duaEOrt(this);
         }

@@ -1,25 +1,25 @@
 using System.Runtime.CompilerServices;
-using AcjVXPxd1h1ZegYruZs;
+using ProviderBases;
 using Dc25mtE6m5Kuoevcpg;
-using fxeDhw00tTFEGchHaf;
+using RequestHandlers;
 
-namespace oBKN2exLurXPIQ6J1qw
+namespace ReaderProfiles
 {
     /// <summary>
     /// Only the third flag stays on here; the reader returned takes no profile argument.
     /// </summary>
-    public class ReaderProfileDisabled : OcvhwWx9VQGnI5XnktX
+    public class ReaderProfileDisabled : NamedFactoryBase
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ReaderProfileDisabled()
         {
-            eNjcDsXV3b(false);
-            gxacvsr0TD(false);
-            OyBckAbeqf(true);
+            SetIsSecure(false);
+            SetIsCacheable(false);
+            SetIsEnabled(true);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public override sDGphf34aSbsI0R6fP CreateReader()
+        public override RequestHandler CreateHandler()
         {
             return new YRNG1C5OaS8UKsPjy5();
         }

@@ -1,25 +1,25 @@
 using System.Runtime.CompilerServices;
-using AcjVXPxd1h1ZegYruZs;
+using ProviderBases;
 using eQPXmNYQ0k88xLYdfJ;
-using fxeDhw00tTFEGchHaf;
+using RequestHandlers;
 
-namespace UMIX3QxKwCUrH0OM5Cv
+namespace ReaderProfiles
 {
     /// <summary>
     /// Differs from the disabled profile only in the second flag.
     /// </summary>
-    internal class ReaderProfileMixed : OcvhwWx9VQGnI5XnktX
+    internal class ReaderProfileMixed : NamedFactoryBase
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ReaderProfileMixed()
         {
-            eNjcDsXV3b(false);
-            gxacvsr0TD(true);
-            OyBckAbeqf(true);
+            SetIsSecure(false);
+            SetIsCacheable(true);
+            SetIsEnabled(true);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public override sDGphf34aSbsI0R6fP CreateReader()
+        public override RequestHandler CreateHandler()
         {
             return new IOT5y0q7kyC7Gq24Fv();
         }
