@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using ByteUtilities;
 
 namespace ByteUtilities {
    public static class ByteConverter {

@@ -99,8 +99,7 @@ namespace CertificateSpec
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void AddSubjectAlternativeNames(GeneralName[] names)
 		{
-			GeneralName[] array = names;
-			foreach (GeneralName name in array)
+			foreach (GeneralName name in names)
 			{
 				AddSubjectAlternativeName(name);
 			}

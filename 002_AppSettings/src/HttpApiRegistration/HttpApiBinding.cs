@@ -18,8 +18,8 @@ namespace HttpApiRegistration
 	/// </summary>
 	public class HttpApiBinding : IHttpApiBinding
 	{
-		private static readonly string urlGroupId = AppConfig.GetServerHost();
-		private static readonly string urlPrefix = AppConfig.GetServerScheme() + ResourceStrings.GetString2(2536) + urlGroupId;
+		private static readonly string serverHost = AppConfig.GetServerHost();
+		private static readonly string urlPrefix = AppConfig.GetServerScheme() + ResourceStrings.GetString2(2536) + serverHost;
 
 		private readonly int startFromPort;
 		private readonly string rootPath;
@@ -63,7 +63,7 @@ namespace HttpApiRegistration
 		{
 			try
 			{
-				HttpServiceConfigurator.ConfigureSslCert(urlGroupId, port, CertificateToUse.GetCertHash(), StoreName.My, HttpServerApiConfigurationAction.Delete);
+				HttpServiceConfigurator.ConfigureSslCert(serverHost, port, CertificateToUse.GetCertHash(), StoreName.My, HttpServerApiConfigurationAction.Delete);
 				HttpServiceConfigurator.ConfigureUrlAcl(string.Format(ResourceStrings.GetString2(2378), urlPrefix, port), clientCertSerialNumber, HttpServerApiConfigurationAction.Delete);
 			}
 			catch (Exception) { }
@@ -96,7 +96,7 @@ namespace HttpApiRegistration
 		{
 			try
 			{
-				HttpServiceConfigurator.ConfigureSslCert(urlGroupId, port, CertificateToUse.GetCertHash(), StoreName.My, HttpServerApiConfigurationAction.AddOrUpdate);
+				HttpServiceConfigurator.ConfigureSslCert(serverHost, port, CertificateToUse.GetCertHash(), StoreName.My, HttpServerApiConfigurationAction.AddOrUpdate);
 				HttpServiceConfigurator.ConfigureUrlAcl(string.Format(ResourceStrings.GetString2(2378), urlPrefix, port), clientCertSerialNumber, HttpServerApiConfigurationAction.AddOrUpdate);
 			}
 			catch (Exception e)
