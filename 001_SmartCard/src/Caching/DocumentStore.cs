@@ -20,7 +20,7 @@ namespace Caching
             documents = new Dictionary<string, DocumentEntry>();
 
             TimeSpan documentLifeTime = TimeSpan.FromSeconds(Settings.AppSettings2.GetDocumentLifetimeSeconds());
-            if ((documentLifeTime == TimeSpan.Zero))
+            if (documentLifeTime == TimeSpan.Zero)
             {
                 return;
             }
@@ -82,7 +82,7 @@ namespace Caching
             DocumentEntry entry;
             lock (documents)
             {
-                if ((!documents.TryGetValue(documentId, out entry)))
+                if (!documents.TryGetValue(documentId, out entry))
                 {
                     return null;
                 }

@@ -35,7 +35,7 @@ namespace Documents
         }
         public void ClearPayload()
         {
-            if ((payload != null))
+            if (payload != null)
             {
                 Array.Clear(payload, 0, payload.Length);
                 payload = null;
@@ -44,7 +44,7 @@ namespace Documents
         }
         public void ReleaseCipher()
         {
-            if ((cipher != null))
+            if (cipher != null)
             {
                 cipher.Dispose();
             }
@@ -58,19 +58,19 @@ namespace Documents
         public void DownloadFromUri(Uri uri, string soapAction)
         {
             WebRequest request = WebRequest.Create(uri);
-            request.Timeout = (AppSettings2.GetRequestTimeoutSeconds() * 1000);
-            HttpWebRequest httpRequest = (request as HttpWebRequest);
-            if ((httpRequest != null))
+            request.Timeout = AppSettings2.GetRequestTimeoutSeconds() * 1000;
+            HttpWebRequest httpRequest = request as HttpWebRequest;
+            if (httpRequest != null)
             {
-                if ((soapAction != null))
+                if (soapAction != null)
                 {
                     httpRequest.Headers.Add("SOAPAction", soapAction);
                 }
                 httpRequest.KeepAlive = false;
             }
             WebResponse response = request.GetResponse();
-            HttpWebResponse httpResponse = (response as HttpWebResponse);
-            if ((httpResponse != null))
+            HttpWebResponse httpResponse = response as HttpWebResponse;
+            if (httpResponse != null)
             {
                 Log.Info(string.Format("HttpResponse.StatusCode=[{0}]", httpResponse.StatusCode));
             }
@@ -79,9 +79,9 @@ namespace Documents
             Stream responseStream = response.GetResponseStream();
             ReadPayload(responseStream);
 
-            if ((cipher != null))
+            if (cipher != null)
             {
-                payload = payload.Skip((cipher.BlockSize / 8)).ToArray();
+                payload = payload.Skip(cipher.BlockSize / 8).ToArray();
             }
         }
         public byte[] GetPayload()
@@ -90,7 +90,7 @@ namespace Documents
         }
         public byte[] ComputeFileDigest(string hashName)
         {
-            if ((!payloadLoaded))
+            if (!payloadLoaded)
             {
                 LoadFromTempFile();
             }
@@ -133,7 +133,7 @@ namespace Documents
         {
             HashAlgorithm algorithm;
             string normalized = Regex.Replace(hashName, "\\p{P}|\\p{S}", string.Empty).ToUpper();
-            switch ((normalized))
+            switch (normalized)
             {
                 case "SHA":
                 case "SHA1":
@@ -161,7 +161,7 @@ namespace Documents
                 {
                     byte[] buffer = new byte[4096];
                     int count;
-                    while (((count = reader.Read(buffer, 0, 4096)) > 0))
+                    while ((count = reader.Read(buffer, 0, buffer.Length)) > 0)
                     {
                         writer.Write(buffer, 0, count);
                     }
@@ -170,7 +170,7 @@ namespace Documents
         }
         private Stream CreateDecryptingStream(Stream stream)
         {
-            if ((cipher == null))
+            if (cipher == null)
             {
                 return stream;
             }
@@ -179,7 +179,7 @@ namespace Documents
         }
         private Stream CreateEncryptingStream(Stream stream)
         {
-            if ((cipher == null))
+            if (cipher == null)
             {
                 return stream;
             }

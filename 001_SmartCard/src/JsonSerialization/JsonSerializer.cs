@@ -12,9 +12,9 @@ namespace JsonSerialization {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static T FromJsonWithEncoding<T>(String json, Encoding encoding) {
            // The serializer is built per call, for T on read and for the runtime type on write.
-           var r = new DataContractJsonSerializer(typeof(T));
+           var serializer = new DataContractJsonSerializer(typeof(T));
            using (var stream = new System.IO.MemoryStream(encoding.GetBytes(json)))
-               return(T)r.ReadObject(stream); }
+               return(T)serializer.ReadObject(stream); }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static String ToJson(Object value)
@@ -22,10 +22,10 @@ namespace JsonSerialization {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static String ToJsonWithEncoding(Object value, Encoding encoding) {
            // value must not be null, since its runtime type picks the contract.
-           var r = new DataContractJsonSerializer(value.GetType());
+           var serializer = new DataContractJsonSerializer(value.GetType());
            using (var stream = new MemoryStream()) {
                // The stream is read back only after WriteObject has finished, then decoded with
                // the same encoding the caller passed.
-               r.WriteObject(stream, value); return encoding.GetString(stream.ToArray()); } }
+               serializer.WriteObject(stream, value); return encoding.GetString(stream.ToArray()); } }
    }
 }
